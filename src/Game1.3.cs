@@ -25,7 +25,7 @@ namespace fenvoTo
         {
             this.m_World = Matrix.Identity;
             this.m_View = Matrix.CreateLookAt(new Vector3(0.0f, 0.0f, 5.0f), Vector3.Zero, Vector3.Up);
-            this.m_Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)this.graphics.GraphicsDevice.Viewport.Width / (float)this.graphics.GraphicsDevice.Viewport.Height, 1.0f, 100000.0f);
+            this.m_Projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height, 1.0f, 100000.0f);
             // Cached product in row-vector order (world, then view, then projection). It is
             // computed only here, so any later change to these three matrices must recompute it.
             worldViewProjection = m_World * m_View * m_Projection;
@@ -95,7 +95,7 @@ namespace fenvoTo
         void InitializeEffect()
         {
             effect = Content.Load<Effect>("shader\\shaders");
-            this.effectParams.InitEffectParams(this.effect);
+            effectParams.InitEffectParams(effect);
 
             this.postVertexDeclaration = new VertexDeclaration(graphics.GraphicsDevice, VERT_POS_NORM_COLOR_TEX1.VertexElements);
 

@@ -57,7 +57,7 @@ namespace fenvoTo
 			Matrix mapMatrix = m_DataQueue[rqIndex].mapMatrix;
 			Matrix markerMatrix = m_DataQueue[rqIndex].markerMatrix;
 			Plane nearPlane = m_DataQueue[rqIndex].nearPlane;
-            GameTime tmpGametime = m_DataQueue[rqIndex].gameTime;
+            float tmpGametime = m_DataQueue[rqIndex].gameTime;
 
 
 			m_UpdateMutex.ReleaseMutex();
@@ -271,12 +271,6 @@ namespace fenvoTo
 		static int m_MySelectedWepon = engine.render.weapon.TYPE_M4;
 		static int m_MenuDepth = 0;
 		static int m_Menu0Selected = 0;
-		struct MenuOptions
-		{
-			public string name;
-			public int numberOptions;
-			public string[] options;
-		};
 		static MenuOptions[] m_Menus = new MenuOptions[9];
 
 		static public bool m_GuideActive = false;

@@ -2,13 +2,8 @@
 using System;
 using Microsoft.Win32;
 using fenvoTo.engine;
-using fenvoTo.engine.dNet;
-using fenvoTo.game.style;
 using fenvoTo.engine.render;
 using fenvoTo.engine.physics;
-using fenvoTo.engine.script;
-using fenvoTo.engine.gameplay;
-using fenvoTo.engine.networking;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;

@@ -11,10 +11,8 @@ using Microsoft.Xna.Framework.Storage;
 
 using fenvoTo.engine.input;
 using fenvoTo.engine.render;
-using fenvoTo.engine.misc;
 using fenvoTo.engine.level;
 
-using GoblinXNA;
 #endregion
 
 namespace fenvoTo

@@ -270,6 +270,44 @@ public struct VERT_TREE_LOD {
     }
 }
 
+/// <summary>
+/// Billboard corner of a tree in a grid cell. The tree position goes in as texture coordinate 0 at
+/// offset 12, and the UVs go in as texture coordinate 1 at offset 24. Total: 12 + 12 + 8 = 32 bytes.
+/// </summary>
+public struct VERT_TREE_GRIDLOD {
+    private Vector3 pos;
+    public Vector3 Position {
+        get { return pos; }
+        set { pos = value; }
+    }
+
+    private Vector3 origin;
+    public Vector3 Origin {
+        get { return origin; }
+        set { origin = value; }
+    }
+
+    private float u, v;
+    public float TexU {
+        get { return u; }
+        set { u = value; }
+    }
+    public float TexV {
+        get { return v; }
+        set { v = value; }
+    }
+
+    public static readonly VertexElement[] VertexElements = new VertexElement[] {
+            new VertexElement( 0,  0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0 ),
+            new VertexElement( 0, 12, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0 ),
+            new VertexElement( 0, 24, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 1 )
+        };
+
+    public static int SizeInBytes {
+        get { return 32; }
+    }
+}
+
 
 /// <summary>
 /// Position only, 12 bytes.

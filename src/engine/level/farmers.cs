@@ -173,7 +173,7 @@ namespace fenvoTo.engine.level
                     
                 
                     //init anim etc
-                    m_FarmerGroups[i].BadGuy[j].Initialize(badguy.CLASS_FARMER, false);
+                    m_FarmerGroups[i].BadGuy[j].Initialize(badguy.CLASS_PATROL, false);
                 }
                 m_FarmerGroups[i].render = false;
                 m_FarmerGroups[i].combat = false;
@@ -202,7 +202,7 @@ namespace fenvoTo.engine.level
                 m_RPGs[i].BadGuy.WeaponType = weapon.TYPE_RPG;
 
                 //init anim etc
-                m_RPGs[i].BadGuy.Initialize(badguy.CLASS_RPG_TRUCK, false);
+                m_RPGs[i].BadGuy.Initialize(badguy.CLASS_RPG, false);
             }
 
             //m60 gunners
@@ -257,7 +257,7 @@ namespace fenvoTo.engine.level
                 m_M60s[i].BadGuy.WeaponType = weapon.TYPE_M60;
 
                 //init anim etc
-                m_M60s[i].BadGuy.Initialize(badguy.CLASS_M60_MAN, false);
+                m_M60s[i].BadGuy.Initialize(badguy.CLASS_m60, false);
             }
 
             //snipers
@@ -772,7 +772,7 @@ namespace fenvoTo.engine.level
                 // are dead, he returns to patrol and his health is refilled to 100.
                 if (closestIndex > -1)
                 {
-                    m_Pilot.BadGuy.m_State = badguy.STATE_GUN_AT_TARGET;
+                    m_Pilot.BadGuy.m_State = badguy.STATE_COMBAT;
                     m_Pilot.BadGuy.Combat = true;
                     m_Pilot.BadGuy.SetTargetBadGuy(m_FarmerGroups[closestGroupIndex].BadGuy[closestIndex].BadGuyPos);
                 }
@@ -818,7 +818,7 @@ namespace fenvoTo.engine.level
 
                         // A group switches to search as soon as any member is fighting or has
                         // died.
-                        if (m_FarmerGroups[i].BadGuy[j].State == badguy.STATE_GUN_AT_TARGET ||
+                        if (m_FarmerGroups[i].BadGuy[j].State == badguy.STATE_COMBAT ||
                             m_FarmerGroups[i].BadGuy[j].Health <= 0)
                         {
                             forceCombat = true;
@@ -910,14 +910,14 @@ namespace fenvoTo.engine.level
 
                             //ticker update
                             if (bg.State == badguy.STATE_PATROL ||
-                                bg.State == badguy.STATE_SEARCH)
+                                bg.State == badguy.STATE_SEARCHING)
                             {
                                 if (forceCombat)
                                 {
-                                    bg.State = badguy.STATE_SEARCH;
+                                    bg.State = badguy.STATE_SEARCHING;
                                 }
 
-                                if (bg.RouteState == badguy.ROUTE_STATE_GOTO)
+                                if (bg.RouteState == badguy.RS_AT_DEST)
                                 {
                                     if (bg.DestinationTimer < 0.0f)
                                     {
@@ -932,7 +932,7 @@ namespace fenvoTo.engine.level
                                         // Groups with fewer than 3 living members, or groups that
                                         // are searching, send members to a random point between
                                         // 10% and 85% of the combat radius from the group centre.
-                                        if (numAlive < 3 || bg.State == badguy.STATE_SEARCH)
+                                        if (numAlive < 3 || bg.State == badguy.STATE_SEARCHING)
                                         {
                                            //approach U
                                             float dis = m_FarmerGroups[i].combatDis * ((float)m_Rand.NextDouble() * 0.75f + 0.1f);
@@ -951,7 +951,7 @@ namespace fenvoTo.engine.level
                                     }
                                 }
                             }
-                            else if (bg.State == badguy.STATE_GUN_AT_TARGET)
+                            else if (bg.State == badguy.STATE_COMBAT)
                             {
                                 m_InCombat = true;
                                 Vector3 rightAngle = Vector3.UnitX;
@@ -1047,7 +1047,7 @@ namespace fenvoTo.engine.level
             // Holds the update mutex only long enough to copy the view matrix and frame time. This
             // method may run off the update thread.
             Game1.m_UpdateMutex.WaitOne();
-            Matrix lastViewMat = Game1.m_DataQueueUpdate.view;
+            Matrix lastViewMat = Game1.m_DataQueue[Game1.m_DataQueueUpdate].view;
             float gameTime = Game1.m_GameTime;
             Game1.m_UpdateMutex.ReleaseMutex();
 
@@ -1201,7 +1201,7 @@ namespace fenvoTo.engine.level
                     }
                     // RPG truck enemies lose 40 more on any hit. A 25-point body shot becomes 65
                     // total, so two such hits take 130 off their health.
-                    if (intersectBG.Class == badguy.CLASS_RPG_TRUCK)
+                    if (intersectBG.Class == badguy.CLASS_RPG)
                     {
                         intersectBG.m_Health -= 40; //took more bullets
                     }
@@ -1211,7 +1211,7 @@ namespace fenvoTo.engine.level
                     }
                     else
                     {
-                        intersectBG.State = badguy.STATE_GUN_AT_TARGET;
+                        intersectBG.State = badguy.STATE_COMBAT;
                         intersectBG.HaveSight = true;
                     }
                 }
@@ -1226,7 +1226,7 @@ namespace fenvoTo.engine.level
         public void IntersectGrenade(ref Vector3 pos, Vector3 dir)
         {
             Game1.m_UpdateMutex.WaitOne();
-            Matrix lastViewMat = Game1.m_DataQueueUpdate.view;
+            Matrix lastViewMat = Game1.m_DataQueue[Game1.m_DataQueueUpdate].view;
 
             float gameTime = Game1.m_GameTime;
             
@@ -1322,7 +1322,7 @@ namespace fenvoTo.engine.level
         public bool IntersectRPG(ref Vector3 pos, ref Vector3 dir, float lineParamSqr)
         {
             Game1.m_UpdateMutex.WaitOne();
-            Matrix lastViewMat = Game1.m_DataQueueUpdate.view;
+            Matrix lastViewMat = Game1.m_DataQueue[Game1.m_DataQueueUpdate].view;
 
             float gameTime = Game1.m_GameTime;
     

@@ -6,7 +6,6 @@ using SkinnedModel;
 
 using fenvoTo.engine.input;
 using fenvoTo.engine.render;
-using fenvoTo.engine.render.cpu;
 using fenvoTo.engine.physics;
 
 using fenvoTo.engine.level;

@@ -14,10 +14,7 @@ using fenvoTo.engine.level;
 using fenvoTo.engine.math;
 using fenvoTo.engine.input;
 using fenvoTo.engine.render;
-using fenvoTo.engine.particle;
-using fenvoTo.engine.generic;
 using fenvoTo.engine.physics;
-using fenvoTo.engine.collision;
 
 namespace fenvoTo.engine.level
 {
@@ -92,7 +89,7 @@ namespace fenvoTo.engine.level
 			float viewYaw = Game1.FPS.GetYaw();
 			float viewPitch = Game1.FPS.GetPitch();
 
-			int m_GameTime = Game1.m_GameTime;
+			float m_GameTime = Game1.m_GameTime;
 
 			Vector3 vecDir;
 

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using fenvoTo.engine.input;
-using fenvoTo.engine.mathematics;
 
 using System.Security;
 using System.Security.Permissions;

@@ -265,7 +265,7 @@ namespace fenvoTo.engine.render
 			float viewYaw = Game1.FPS.GetYaw();
 			float viewPitch = Game1.FPS.GetPitch();
 
-			int m_GameTime = Game1.m_GameTime;
+			float m_GameTime = Game1.m_GameTime;
 		}
 
 		/*

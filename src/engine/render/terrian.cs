@@ -77,7 +77,7 @@ namespace fenvoTo.engine.render
             }
             this.m_RendeQueue[index].eyePos = Game1.m_DataQueue[index].eyePos;
             Microsoft.Xna.Framework.Vector3 lookDir = Game1.m_DataQueue[index].lookAt - this.m_RendeQueue[index].eyePos;
-            GameTime gameTime = Game1.m_DataQueue[index].gameTime;
+            float gameTime = Game1.m_DataQueue[index].gameTime;
             Plane nearPlane = Game1.m_DataQueue[index].nearPlane;
             Plane leftPlane = Game1.m_DataQueue[index].leftPlane;
             Plane rightPlane = Game1.m_DataQueue[index].rightPlane;

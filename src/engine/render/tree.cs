@@ -193,7 +193,7 @@ namespace fenvoTo.engine.render
                 m_TreeGrid[i].vertBufferList = new ArrayList();
             }
 
-            for (int i = 0; i < Game1.m_NumDataQueue; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 m_NumTreeInRenderQueue[i] = 0;
                 m_RenderQueue[i] = new TreeRenderQueueStruct[MAX_TREES_RENDER];
@@ -203,7 +203,7 @@ namespace fenvoTo.engine.render
                     m_RenderQueue[i][j].treeInstance = new TreeInstanceStruct();
                 }
             }
-            for (int i = 0; i < Game1.m_NumDataQueue; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
 
                 m_NumGridInRenderQueue[i] = 0;
@@ -214,12 +214,12 @@ namespace fenvoTo.engine.render
                 }
             }
 
-            for (int i = 0; i < Game1.m_NumDataQueue; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
-                m_PositionVertBuff[i] = new VertexBuffer(Game1.GetDevice(), VERT_TREE01.SizeInBytes * MAX_TREE_INSTANCES, BufferUsage.WriteOnly);
+                m_PositionVertBuff[i] = new VertexBuffer(Game1.GetDevice(), VERT_TREE01.Stream1SizeInBytes * MAX_TREE_INSTANCES, BufferUsage.WriteOnly);
             }
 
-            for (int i=0; i<Game1.m_NumDataQueue; i++)
+            for (int i=0; i<Game1.MAX_DATA_QUEUE; i++)
             {
                 m_InstanceScratchBuff[i] = new Vector3[MAX_TREE_INSTANCES];
                 for (int j = 0; j < MAX_TREE_INSTANCES; j++)
@@ -765,9 +765,9 @@ namespace fenvoTo.engine.render
             t.billBoardScale = billBoardScale;
 
             t.numTextures = 0;
-            for (int i = 0; i < Game1.m_NumDataQueue; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
-                t.positionVertBuff[i] = new VertexBuffer(Game1.GetDevice(), VERT_TREE01.SizeInBytes * MAX_TREE_INSTANCES, BufferUsage.WriteOnly);
+                t.positionVertBuff[i] = new VertexBuffer(Game1.GetDevice(), VERT_TREE01.Stream1SizeInBytes * MAX_TREE_INSTANCES, BufferUsage.WriteOnly);
                 t.positionConstBuff[i] = new Vector3[MAX_TREE_INSTANCES];
             }
 

@@ -1,0 +1,28 @@
+// Stands in for XNA 3.1: Microsoft.Xna.Framework.GameServiceContainer.
+using System;
+using System.Collections.Generic;
+
+namespace Microsoft.Xna.Framework
+{
+    public class GameServiceContainer : IServiceProvider
+    {
+        private readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
+
+        public void AddService(Type type, object provider)
+        {
+            lock (services)
+            {
+                services[type] = provider;
+            }
+        }
+
+        public object GetService(Type type)
+        {
+            lock (services)
+            {
+                object provider;
+                return services.TryGetValue(type, out provider) ? provider : null;
+            }
+        }
+    }
+}

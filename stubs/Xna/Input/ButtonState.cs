@@ -1,0 +1,9 @@
+// Stands in for XNA 3.1: Microsoft.Xna.Framework.Input.ButtonState.
+namespace Microsoft.Xna.Framework.Input
+{
+    public enum ButtonState
+    {
+        Released = 0,
+        Pressed = 1,
+    }
+}
