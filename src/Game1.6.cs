@@ -584,20 +584,20 @@ namespace fenvoTo
 				    else if( m_Menus[m_MenuDepth].name == "weapons" )
                     {
 					    // Index 0 always applies the weapon. Other indices apply it only if that
-					    // slot is unlocked, but m_MySelectedWepon is updated either way.
+					    // slot is unlocked, and m_MySelectedWepon is kept only when it is applied.
 					    if( m_Menu0Selected > 0 )
 					    {
 						    if( m_CurrentUnlocks.Unlocked[m_Menu0Selected] )
 						    {
 							    engine.input.fps.GetWeapon().InitType( m_MenuCurWeaponType );
+							    m_MySelectedWepon = m_MenuCurWeaponType;
 						    }
 					    }
 					    else
 					    {
 						    engine.input.fps.GetWeapon().InitType( m_MenuCurWeaponType );
+						    m_MySelectedWepon = m_MenuCurWeaponType;
 					    }
-
-					    m_MySelectedWepon = m_MenuCurWeaponType;
 				    }
 				    else if( m_Menus[m_MenuDepth].name == "controls" )
 				    {

@@ -32,15 +32,15 @@ namespace fenvoTo.Tests
         public void J02_MenuScrollStopsAtTheEndsAndBackReturns()
         {
             Play.ToStartMenu();
-            Play.Menu("DPadUp", 0, 0);
+            Play.ToRow(0);
             int mark = Play.Mark;
-            Play.Menu("DPadDown", 0, 1);
+            Play.ToRow(1);
             Play.WaitForText("Options [White]", mark);
-            Play.Menu("DPadDown", 0, 2);
+            Play.ToRow(2);
+            Play.ToRow(3);
             Play.Menu("DPadDown", 0, 3);
-            Play.Menu("DPadDown", 0, 3);
-            Play.Menu("DPadUp", 0, 2);
-            Play.Menu("DPadUp", 0, 1);
+            Play.ToRow(2);
+            Play.ToRow(1);
             Play.Menu("A", 3, 0);
             Play.Menu("B", 0, 0);
         }
@@ -52,17 +52,12 @@ namespace fenvoTo.Tests
             Assert.Equal(100.0f, engine.input.fps.GetHealth());
             Assert.True(Play.Game.Huey.m_AttachedToHuey);
             int mark = Play.Mark;
-            Play.Pad("Start");
-            Play.WaitFor(() => Play.Game.InMenu && Play.MenuDepth == 5, "the in-game menu");
+            Play.OpenInGameMenu();
             Play.WaitForText("Resume [White]", mark);
-            Play.Menu("A", 5, 0);
+            Play.Press("A");
             Play.WaitFor(() => !Play.Game.InMenu, "Resume");
-            Play.Pad("Start");
-            Play.WaitFor(() => Play.Game.InMenu && Play.MenuDepth == 5, "the in-game menu");
-            Play.Menu("DPadDown", 5, 1);
-            Play.Menu("DPadDown", 5, 2);
-            Play.Menu("DPadDown", 5, 3);
-            Play.Menu("DPadDown", 5, 4);
+            Play.OpenInGameMenu();
+            Play.ToRow(4);
             mark = Play.Mark;
             Play.Menu("A", 8, 0);
             Play.WaitForText("Quit? All Progress Will Be Lost [White]", mark);
@@ -73,7 +68,7 @@ namespace fenvoTo.Tests
         public void J06_OptionsRollChangesMusicVolumeWithinItsLimits()
         {
             Play.ToStartMenu();
-            Play.Menu("DPadDown", 0, 1);
+            Play.ToRow(1);
             Play.Menu("A", 3, 0);
             int mark = Play.Mark;
             Play.Pad("RightThumbstickLeft 60");
@@ -91,18 +86,17 @@ namespace fenvoTo.Tests
         {
             Play.ToStartMenu();
             Play.Menu("A", 1, 0);
-            Play.Menu("DPadDown", 1, 1);
-            Play.Menu("DPadDown", 1, 2);
+            Play.ToRow(1);
+            Play.ToRow(2);
             Play.Menu("A", 4, 2);
-            Play.Menu("DPadUp", 4, 1);
-            Play.Menu("DPadUp", 4, 0);
+            Play.ToRow(1);
+            Play.ToRow(0);
             float invert = engine.input.input.m_InvertY;
             int mark = Play.Mark;
-            Play.Menu("A", 4, 0);
-            Play.WaitFor(() => engine.input.input.m_InvertY == -invert, "Invert Y to flip");
+            Play.PressUntil("A", () => engine.input.input.m_InvertY == -invert, "Invert Y to flip");
             Play.WaitForText(invert < 0 ? "Inverted [White]" : "Not Inverted [White]", mark);
-            Play.Menu("A", 4, 0);
-            Play.WaitFor(() => engine.input.input.m_InvertY == invert, "Invert Y to flip back");
+            Play.PressUntil("A", () => engine.input.input.m_InvertY == invert, "Invert Y to flip back");
+            Assert.Equal(0, Play.MenuRow);
             Play.Menu("B", 1, 0);
             Play.Menu("B", 0, 0);
         }
@@ -112,12 +106,12 @@ namespace fenvoTo.Tests
         {
             Play.ToStartMenu();
             Assert.True(Guide.IsTrialMode);
-            Play.Menu("DPadDown", 0, 1);
-            Play.Menu("DPadDown", 0, 2);
+            Play.ToRow(1);
+            Play.ToRow(2);
             int mark = Play.Mark;
             Play.Pad("A");
             Play.WaitForText("Marketplace shown", mark);
-            Play.Menu("DPadDown", 0, 1);
+            Play.ToRow(1);
 
             Guide.SimulateTrialMode = false;
             try
@@ -129,7 +123,7 @@ namespace fenvoTo.Tests
             {
                 Guide.SimulateTrialMode = true;
             }
-            Play.Menu("DPadUp", 0, 0);
+            Play.ToRow(0);
         }
 
         [Fact]
@@ -158,9 +152,9 @@ namespace fenvoTo.Tests
         public void Z09_ExitEndsTheGame()
         {
             Play.ToStartMenu();
-            Play.Menu("DPadDown", 0, 1);
-            Play.Menu("DPadDown", 0, 2);
-            Play.Menu("DPadDown", 0, 3);
+            Play.ToRow(1);
+            Play.ToRow(2);
+            Play.ToRow(3);
             Play.Pad("A");
             Play.WaitFor(() => Play.Ended, "the game to end", 30);
         }

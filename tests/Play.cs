@@ -111,6 +111,19 @@ namespace fenvoTo.Tests
             }
         }
 
+        /// <summary>Whether the condition comes true within the time (for what must not happen).</summary>
+        public static bool Within(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+            while (DateTime.UtcNow < end)
+            {
+                if (condition())
+                    return true;
+                Thread.Sleep(10);
+            }
+            return false;
+        }
+
         public static void WaitForText(string text, int mark = 0, int seconds = 30)
         {
             WaitFor(() => Saw(text, mark), "\"" + text + "\"", seconds);
@@ -143,14 +156,46 @@ namespace fenvoTo.Tests
         }
 
         /// <summary>
-        /// Presses a button and waits until the menu is at depth and row; the press and its
-        /// release take 24 frames, so the menu may already be where it was asked to stay.
+        /// Presses a button and waits until the menu is at depth and row. The game reads a menu
+        /// press in one frame only, and its update thread may miss that frame on a busy machine,
+        /// so a press that changed nothing is given again.
         /// </summary>
         public static void Menu(string button, int depth, int row)
         {
-            Pad(button);
-            Thread.Sleep(450);
+            if (MenuDepth == depth && MenuRow == row)
+            {
+                Pad(button);
+                Thread.Sleep(450);
+            }
+            else
+            {
+                Press(button);
+            }
             WaitFor(() => MenuDepth == depth && MenuRow == row, button + " to menu " + depth + " row " + row);
+        }
+
+        /// <summary>Presses a button until the menu moves.</summary>
+        public static void Press(string button)
+        {
+            int fromDepth = MenuDepth;
+            int fromRow = MenuRow;
+            bool fromMenu = Game.InMenu;
+            for (int i = 0; i < 5; i++)
+            {
+                Pad(button);
+                Thread.Sleep(450);
+                if (Within(() => MenuDepth != fromDepth || MenuRow != fromRow || Game.InMenu != fromMenu, 2))
+                    return;
+            }
+            throw new XunitException(button + " did not move the menu from " + fromDepth + "/" + fromRow);
+        }
+
+        /// <summary>Scrolls the current menu to a row, a press at a time.</summary>
+        public static void ToRow(int row)
+        {
+            for (int i = 0; i < 12 && MenuRow != row; i++)
+                Press(MenuRow < row ? "DPadDown" : "DPadUp");
+            Assert.Equal(row, MenuRow);
         }
 
         /// <summary>From the title, or wherever the menus are, to the start menu.</summary>
@@ -162,38 +207,72 @@ namespace fenvoTo.Tests
                 WaitForText("Press Start", 0, 120);
                 Pad("Start");
             }
-            WaitFor(() => Game.InMenu && !Game1.m_InMenuLoad, "the menu", 60);
+            WaitFor(() => !Game1.m_InMenuLoad, "the menu", 60);
+            OpenInGameMenu();
             while (MenuDepth != 0)
             {
                 if (MenuDepth >= 5)
                 {
-                    while (MenuDepth != 5)
-                        Menu("B", 5, 0);
-                    while (MenuRow != 4)
-                        Menu("DPadDown", 5, MenuRow + 1);
-                    Menu("A", 8, 0);
-                    Menu("A", 0, 0);
+                    if (MenuDepth == 6 || MenuDepth == 7)
+                        Press("B");
+                    else if (MenuDepth == 5 && MenuRow != 4)
+                        ToRow(4);
+                    else
+                        Press("A");
                 }
                 else
                 {
-                    Menu("B", Get<Game1.MenuOptions[]>(typeof(Game1), "m_Menus")[MenuDepth].prev[MenuRow], 0);
+                    Press("B");
                 }
             }
-            while (MenuRow != 0)
-                Menu("DPadUp", 0, MenuRow - 1);
+            ToRow(0);
+        }
+
+        /// <summary>In the game, Start opens the in-game menu.</summary>
+        public static void OpenInGameMenu()
+        {
+            for (int i = 0; i < 5 && !Game.InMenu; i++)
+            {
+                Continue();
+                Pad("Start 10");
+                Within(() => Game.InMenu, 3);
+            }
+            WaitFor(() => Game.InMenu, "the in-game menu");
+        }
+
+        public static bool Frozen
+        {
+            get { return Get<bool>(typeof(Game1), "m_FreezeRender"); }
+        }
+
+        /// <summary>A tutorial freezes the game until A is pressed; presses A until it goes on.</summary>
+        public static void Continue()
+        {
+            for (int i = 0; i < 10 && Frozen; i++)
+            {
+                Pad("A");
+                Within(() => !Frozen, 2);
+            }
+            Assert.False(Frozen);
+        }
+
+        /// <summary>Presses a button until the condition holds.</summary>
+        public static void PressUntil(string button, Func<bool> condition, string what)
+        {
+            for (int i = 0; i < 5 && !condition(); i++)
+            {
+                Pad(button);
+                Within(condition, 2);
+            }
+            WaitFor(condition, what);
         }
 
         /// <summary>A new mission: Single Player, Deploy, and the game is on.</summary>
         public static void NewMission()
         {
-            if (!Game.InMenu)
-            {
-                Pad("Start");
-                WaitFor(() => Game.InMenu, "the in-game menu");
-            }
             ToStartMenu();
             Menu("A", 1, 0);
-            Pad("A");
+            Press("A");
             WaitFor(() => !Game.InMenu, "the mission", 30);
         }
 

@@ -306,6 +306,7 @@ namespace fenvoTo.engine.render
             m_TargetIndex = 0xb; //B
             m_InFlight = true;
             m_Extraction = false;
+            m_SkipIntro = false;
             m_End = false;
             m_Done = false;
             m_HeliFlyInIndex = 20;

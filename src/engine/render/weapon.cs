@@ -719,11 +719,11 @@ namespace fenvoTo.engine.render
             if (!m_Reloading)
             {
                 // A reload starts on a dry trigger pull or on the reload input when the magazine
-                // is not full. The gate uses m_NumBullets, while the refill itself draws from
-                // fps.GetAmmoCount.
+                // is not full, and only while the reserve the refill draws from
+                // (fps.GetAmmoCount) holds rounds.
                 if ((m_NumBulletsInMag <= 0 && input.input.GetFire()) || (input.input.GetReload() && m_NumBulletsInMag < m_MagSize))
                 {
-                    if (m_NumBullets > 0)
+                    if (fps.GetAmmoCount(m_Type) > 0)
                     {
                         m_Reloading = true;
                         m_ReloadTimer = 3.0f;               // in 3 seconds, we'll replenish the clip as long as we have bullets
