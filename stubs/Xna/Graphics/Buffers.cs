@@ -4,18 +4,14 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Xna.Framework.Graphics
 {
-    /// <summary>Vertex data kept as bytes: SetData stores, GetData gives back (zeros where nothing was stored).</summary>
-    public class VertexBuffer
+    /// <summary>
+    /// What XNA's buffers share (GraphicsResource there): data kept as bytes; SetData stores,
+    /// GetData gives back (zeros where nothing was stored).
+    /// </summary>
+    public abstract class GraphicsResource
     {
         private readonly object m_Lock = new object();
         private byte[] m_Data;
-
-        public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage)
-        {
-            if (sizeInBytes <= 0)
-                throw new ArgumentOutOfRangeException("sizeInBytes");
-            m_SizeInBytes = sizeInBytes;
-        }
 
         internal int m_SizeInBytes;
 
@@ -40,12 +36,18 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
-    /// <summary>Index data kept as bytes, like VertexBuffer.</summary>
-    public class IndexBuffer
+    public class VertexBuffer : GraphicsResource
     {
-        private readonly object m_Lock = new object();
-        private byte[] m_Data;
+        public VertexBuffer(GraphicsDevice graphicsDevice, int sizeInBytes, BufferUsage usage)
+        {
+            if (sizeInBytes <= 0)
+                throw new ArgumentOutOfRangeException("sizeInBytes");
+            m_SizeInBytes = sizeInBytes;
+        }
+    }
 
+    public class IndexBuffer : GraphicsResource
+    {
         public IndexBuffer(GraphicsDevice graphicsDevice, Type indexType, int elementCount, BufferUsage usage)
         {
             if (indexType == null)
@@ -53,28 +55,6 @@ namespace Microsoft.Xna.Framework.Graphics
             if (elementCount <= 0)
                 throw new ArgumentOutOfRangeException("elementCount");
             m_SizeInBytes = Marshal.SizeOf(indexType) * elementCount;
-        }
-
-        internal int m_SizeInBytes;
-
-        public void SetData<T>(T[] data) where T : struct
-        {
-            if (data == null)
-                throw new ArgumentNullException("data");
-            lock (m_Lock)
-            {
-                ByteStore.Write(ref m_Data, 0, data, 0, data.Length);
-            }
-        }
-
-        public void GetData<T>(T[] data) where T : struct
-        {
-            if (data == null)
-                throw new ArgumentNullException("data");
-            lock (m_Lock)
-            {
-                ByteStore.Read(m_Data, 0, data, 0, data.Length);
-            }
         }
     }
 
