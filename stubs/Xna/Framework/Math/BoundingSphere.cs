@@ -59,11 +59,6 @@ namespace Microsoft.Xna.Framework
             result = Intersects(sphere);
         }
 
-        public bool Intersects(BoundingBox box)
-        {
-            return box.Intersects(this);
-        }
-
         public PlaneIntersectionType Intersects(Plane plane)
         {
             return plane.Intersects(this);

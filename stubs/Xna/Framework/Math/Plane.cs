@@ -15,26 +15,6 @@ namespace Microsoft.Xna.Framework
             D = d;
         }
 
-        public Plane(float a, float b, float c, float d)
-        {
-            Normal = new Vector3(a, b, c);
-            D = d;
-        }
-
-        public Plane(Vector4 value)
-        {
-            Normal = new Vector3(value.X, value.Y, value.Z);
-            D = value.W;
-        }
-
-        /// <summary>Plane through three points; the normal is Cross(point2 - point1, point3 - point1), unit length.</summary>
-        public Plane(Vector3 point1, Vector3 point2, Vector3 point3)
-        {
-            Normal = Vector3.Cross(point2 - point1, point3 - point1);
-            Normal.Normalize();
-            D = -Vector3.Dot(Normal, point1);
-        }
-
         /// <summary>Scales Normal to unit length, and D with it.</summary>
         public void Normalize()
         {
@@ -44,22 +24,6 @@ namespace Microsoft.Xna.Framework
             float inv = 1.0f / (float)Math.Sqrt(lengthSq);
             Normal *= inv;
             D *= inv;
-        }
-
-        public static Plane Normalize(Plane value)
-        {
-            value.Normalize();
-            return value;
-        }
-
-        public float DotCoordinate(Vector3 value)
-        {
-            return Vector3.Dot(Normal, value) + D;
-        }
-
-        public float DotNormal(Vector3 value)
-        {
-            return Vector3.Dot(Normal, value);
         }
 
         /// <summary>Front or Back when the whole sphere is on that side; touching counts as Intersecting.</summary>
