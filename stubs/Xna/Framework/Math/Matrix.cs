@@ -299,23 +299,6 @@ namespace Microsoft.Xna.Framework
                 objectPosition.X, objectPosition.Y, objectPosition.Z, 1.0f);
         }
 
-        /// <summary>The inverse; a singular matrix gives non-finite values.</summary>
-        public static Matrix Invert(Matrix matrix)
-        {
-            System.Numerics.Matrix4x4 source = new System.Numerics.Matrix4x4(
-                matrix.M11, matrix.M12, matrix.M13, matrix.M14,
-                matrix.M21, matrix.M22, matrix.M23, matrix.M24,
-                matrix.M31, matrix.M32, matrix.M33, matrix.M34,
-                matrix.M41, matrix.M42, matrix.M43, matrix.M44);
-            System.Numerics.Matrix4x4 r;
-            System.Numerics.Matrix4x4.Invert(source, out r);
-            return new Matrix(
-                r.M11, r.M12, r.M13, r.M14,
-                r.M21, r.M22, r.M23, r.M24,
-                r.M31, r.M32, r.M33, r.M34,
-                r.M41, r.M42, r.M43, r.M44);
-        }
-
         /// <summary>matrix1 then matrix2 (row vectors).</summary>
         public static Matrix Multiply(Matrix matrix1, Matrix matrix2)
         {
