@@ -66,7 +66,7 @@ namespace fenvoTo.Tests
             Vector3 sky = eye + Vector3.UnitX * 1000;
             Assert.False(rocks.Intersect(ref sky, ref up, ref normal, ref hit));
             int mag = fps.GetWeapon().NumBulletInMag;
-            ActPress("RightTrigger 10", () => fps.GetWeapon().NumBulletInMag < mag, "a shot");
+            Play.PressUntil("RightTrigger 10", () => fps.GetWeapon().NumBulletInMag < mag, "a shot");
             Play.WaitFor(() => ActParticles(s_ActRockChips, rock.pos, 500) > 0, "rock chips where the bullet hit", 5);
             Assert.Equal(prop.MATERIAL_HIT_ROCK, prop.m_MaterialHitType);
         }
@@ -127,14 +127,14 @@ namespace fenvoTo.Tests
             ActTakeRPG();
             ActPlace(s_ActQuiet, 0, 0.05f);
             int rockets = fps.m_rpgAmmo;
-            ActPress("RightTrigger 10", () => rpg.m_Grenades.Any(r => r.use && !r.baguys), "a rocket");
+            Play.PressUntil("RightTrigger 10", () => rpg.m_Grenades.Any(r => r.use && !r.baguys), "a rocket");
             int slot = Array.FindIndex(rpg.m_Grenades, r => r.use && !r.baguys);
             Play.WaitFor(() => ActParticles(s_ActExhaust, rpg.m_Grenades[slot].pos, 300) > 0, "the rocket's exhaust", 2);
             Play.WaitFor(() => !rpg.m_Grenades[slot].use, "the rocket to explode", 10);
             Vector3 blast = rpg.m_Grenades[slot].pos;
             Play.WaitFor(() => ActParticles(s_ActFireball, blast, 1500) > 0, "the fireball", 2);
             // The tube holds one rocket; the reload takes the next from the reserve.
-            ActPress("X", () => fps.m_rpgAmmo < rockets, "a reload");
+            Play.PressUntil("X", () => fps.m_rpgAmmo < rockets, "a reload");
             Assert.Equal(rockets - 1, fps.m_rpgAmmo);
             Play.WaitFor(() => fps.GetCurWeaponAmmoInMag() == 1, "the next rocket in the tube", 5);
         }
@@ -180,7 +180,7 @@ namespace fenvoTo.Tests
             Assert.NotEqual(atField.Translation, ActMarker().Translation);
 
             ActPlace(s_ActMapsCamp + new Vector3(500, 0, 0), 0, 0);
-            ActPress("Y", () => sheds.m_Done, "the maps");
+            Play.PressUntil("Y", () => sheds.m_Done, "the maps");
             ActPlace(extraction + offset, 0, 0);
             Matrix atExtraction = ActMarker();
             Assert.Equal(atField.Translation.X, atExtraction.Translation.X, 3);
@@ -201,10 +201,10 @@ namespace fenvoTo.Tests
             Play.Pad("LeftThumbstickUp 30");
             Assert.False(Play.Within(() => ActFlat(fps.m_Pos - pos) > 1, 1));
 
-            ActPress("A", () => Game1.m_GrenadeTutorial == 2, "the grenade tutorial to be seen");
+            Play.PressUntil("A", () => Game1.m_GrenadeTutorial == 2, "the grenade tutorial to be seen");
             Assert.Equal(1, Game1.m_AimAssistTutorial);
             Play.WaitFor(() => ActFrozen, "the next tutorial's freeze", 5);
-            ActPress("A", () => Game1.m_AimAssistTutorial == 2, "the aim assist tutorial to be seen");
+            Play.PressUntil("A", () => Game1.m_AimAssistTutorial == 2, "the aim assist tutorial to be seen");
             Play.WaitFor(() => !ActFrozen, "the game to go on", 5);
             Assert.False(fps.m_InJump);
             Play.Pad("LeftThumbstickUp 30");
@@ -221,7 +221,7 @@ namespace fenvoTo.Tests
             Play.WaitForText("This RPG Can Be Used To Destroy MG Nest / MG Nest Are Sandbag Structures On Hills / PRESS A TO CONTINUE [White]", mark, 10);
             Assert.Equal(1, Game1.m_GetRPGTutorial);
             Assert.True(ActFrozen);
-            ActPress("A", () => Game1.m_GetRPGTutorial == 2, "the tutorial to be seen");
+            Play.PressUntil("A", () => Game1.m_GetRPGTutorial == 2, "the tutorial to be seen");
             Play.WaitFor(() => !ActFrozen, "the game to go on", 5);
         }
 
@@ -243,7 +243,7 @@ namespace fenvoTo.Tests
             // A second RPG, the unlock already had: the message is not shown again.
             float timer = Game1.m_AchevmentMessTimer;
             fps.m_rpgAmmo = 0;
-            ActPress("Y", () => fps.m_rpgAmmo > 0, "a second RPG");
+            Play.PressUntil("Y", () => fps.m_rpgAmmo > 0, "a second RPG");
             Assert.True(Game1.m_AchevmentMessTimer <= timer);
         }
 
@@ -261,7 +261,7 @@ namespace fenvoTo.Tests
                 // The fields are guarded: Y at once, and off again.
                 ActPlace(s_ActFields[i] - Vector3.UnitX * 300, 0, 0);
                 int field = i;
-                ActPress("Y", () => burning[field], "field " + i + " to burn");
+                Play.PressUntil("Y", () => burning[field], "field " + i + " to burn");
                 Play.WaitForText("Crops Burning [White]", mark, 5);
                 Assert.True(Play.Saw("Press Y To Burn Crops [White]", mark));
                 Play.WaitFor(() => ActParticles(s_ActFlame, s_ActFields[field], 1000) > 0, "flames on field " + i, 5);
@@ -272,9 +272,9 @@ namespace fenvoTo.Tests
 
             // The objectives are listed once the helicopter crashed or the maps were found.
             ActPlace(s_ActMapsCamp + Vector3.UnitX * 500, 0, 0);
-            ActPress("Y", () => sheds.m_Done, "the maps");
+            Play.PressUntil("Y", () => sheds.m_Done, "the maps");
             int menu = Play.Mark;
-            ActPress("Start", () => Play.Game.InMenu, "the in-game menu");
+            Play.PressUntil("Start", () => Play.Game.InMenu, "the in-game menu");
             Play.WaitForText("Burn All Crops [Green]", menu, 5);
             ActMission();
             Assert.False(Play.Game.CanPlants.IsBurning);
@@ -289,52 +289,40 @@ namespace fenvoTo.Tests
             if (!input.m_ControllerSet)
             {
                 Play.WaitForText("Press Start [White]", 0, 120);
-                ActPress("Start", () => Play.Game.InMenu && !Game1.m_InMenuLoad, "the start menu");
+                Play.PressUntil("Start", () => Play.Game.InMenu && !Game1.m_InMenuLoad, "the start menu");
             }
-            ActSeenTutorials();
+            Play.TutorialsSeen();
             if (ActFrozen)
-                ActPress("A", () => !ActFrozen, "the game to go on");
+                Play.PressUntil("A", () => !ActFrozen, "the game to go on");
             if (!Play.Game.InMenu)
-                ActPress("Start", () => Play.Game.InMenu, "the in-game menu");
+                Play.PressUntil("Start", () => Play.Game.InMenu, "the in-game menu");
             while (Play.MenuDepth != 0)
             {
                 int depth = Play.MenuDepth;
                 int row = Play.MenuRow;
                 if (depth == 5 && row != 4)
-                    ActPress("DPadDown", () => Play.MenuRow != row, "the next row");
+                    Play.PressUntil("DPadDown", () => Play.MenuRow != row, "the next row");
                 else if (depth == 5 || depth == 8)
-                    ActPress("A", () => Play.MenuDepth != depth, "Quit, Yes");
+                    Play.PressUntil("A", () => Play.MenuDepth != depth, "Quit, Yes");
                 else
-                    ActPress("B", () => Play.MenuDepth != depth, "back");
+                    Play.PressUntil("B", () => Play.MenuDepth != depth, "back");
             }
             while (Play.MenuRow != 0)
             {
                 int row = Play.MenuRow;
-                ActPress("DPadUp", () => Play.MenuRow != row, "the row above");
+                Play.PressUntil("DPadUp", () => Play.MenuRow != row, "the row above");
             }
-            ActPress("A", () => Play.MenuDepth == 1 || !Play.Game.InMenu, "Single Player");
-            ActPress("A", () => !Play.Game.InMenu, "Deploy");
+            Play.PressUntil("A", () => Play.MenuDepth == 1 || !Play.Game.InMenu, "Single Player");
+            Play.PressUntil("A", () => !Play.Game.InMenu, "Deploy");
         }
 
         /// <summary>A new mission, the intro skipped with Y, and the player stepped off the helicopter.</summary>
         private static void ActOnFoot()
         {
             ActMission();
-            ActSeenTutorials();
-            ActPress("Y", () => helicopter.m_RouteIndex < 2, "the intro to be skipped");
+            Play.TutorialsSeen();
+            Play.PressUntil("Y", () => helicopter.m_RouteIndex < 2, "the intro to be skipped");
             Play.WaitFor(() => !Play.Game.Huey.m_AttachedToHuey, "the step-off", 15);
-        }
-
-        /// <summary>Every tutorial marked seen, so that none stops the game.</summary>
-        private static void ActSeenTutorials()
-        {
-            Game1.m_HitTutorial = 2;
-            Game1.m_GrenadeTutorial = 2;
-            Game1.m_KillTutorial = 2;
-            Game1.m_RPGTutorial = 2;
-            Game1.m_PilotTutorial = 2;
-            Game1.m_GetRPGTutorial = 2;
-            Game1.m_AimAssistTutorial = 2;
         }
 
         /// <summary>
@@ -357,27 +345,12 @@ namespace fenvoTo.Tests
             throw new XunitException("could not place the player at " + pos);
         }
 
-        /// <summary>Presses a button until done holds: a press the update thread misses is pressed again.</summary>
-        private static void ActPress(string button, Func<bool> done, string what)
-        {
-            for (int i = 0; i < 5; i++)
-            {
-                Play.Pad(button);
-                if (Play.Within(done, 2))
-                    return;
-            }
-            throw new XunitException(button + " did not bring " + what + ": in menu " + Play.Game.InMenu + " depth " + Play.MenuDepth
-                + " row " + Play.MenuRow + ", frozen " + ActFrozen + ", on the helicopter " + Play.Game.Huey.m_AttachedToHuey
-                + ", route index " + helicopter.m_RouteIndex + ", helicopter at " + Play.Game.Huey.m_HeliPos + ", eye at "
-                + fps.GetEyePos() + ", health " + fps.GetHealth() + ", use timer " + input.useTimer);
-        }
-
         /// <summary>Throws a grenade from pos with RightShoulder; returns its slot.</summary>
         private static int ActThrow(Vector3 pos, float pitch)
         {
             ActPlace(pos, 0, pitch);
             int before = fps.m_fragNages;
-            ActPress("RightShoulder", () => fps.m_fragNages < before, "a grenade throw");
+            Play.PressUntil("RightShoulder", () => fps.m_fragNages < before, "a grenade throw");
             return Array.FindIndex(grenade.m_Grenades, g => g.use && !g.badguy);
         }
 
@@ -402,7 +375,7 @@ namespace fenvoTo.Tests
             int mark = Play.Mark;
             ActPlace(s_ActWeaponCrate, 0, 0);
             Play.WaitForText("Press Y To Get RPG", mark, 5);
-            ActPress("Y", () => Game1.FPS.GetSecoundWeaponType() == weapon.TYPE_RPG, "the RPG");
+            Play.PressUntil("Y", () => Game1.FPS.GetSecoundWeaponType() == weapon.TYPE_RPG, "the RPG");
             Play.WaitFor(() => fps.GetCurWeaponType() == weapon.TYPE_RPG, "the RPG in hand", 5);
         }
 

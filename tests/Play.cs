@@ -112,7 +112,7 @@ namespace fenvoTo.Tests
         }
 
         /// <summary>Whether the condition comes true within the time (for what must not happen).</summary>
-        public static bool Within(Func<bool> condition, int seconds)
+        public static bool Within(Func<bool> condition, double seconds)
         {
             DateTime end = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < end)
@@ -254,6 +254,18 @@ namespace fenvoTo.Tests
                 Within(() => !Frozen, 2);
             }
             Assert.False(Frozen);
+        }
+
+        /// <summary>Every tutorial marked seen, so that none of them freezes the game.</summary>
+        public static void TutorialsSeen()
+        {
+            Game1.m_HitTutorial = 2;
+            Game1.m_GrenadeTutorial = 2;
+            Game1.m_KillTutorial = 2;
+            Game1.m_RPGTutorial = 2;
+            Game1.m_PilotTutorial = 2;
+            Game1.m_GetRPGTutorial = 2;
+            Game1.m_AimAssistTutorial = 2;
         }
 
         /// <summary>Presses a button until the condition holds.</summary>

@@ -429,12 +429,7 @@ namespace fenvoTo.Tests
                 {
                     fps.m_MoveTimer = 0.0f;
                 }
-                Game1.m_HitTutorial = 2;
-                Game1.m_GrenadeTutorial = 2;
-                Game1.m_KillTutorial = 2;
-                Game1.m_RPGTutorial = 2;
-                Game1.m_PilotTutorial = 2;
-                Game1.m_AimAssistTutorial = 2;
+                Play.TutorialsSeen();
             });
         }
 

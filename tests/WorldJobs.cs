@@ -68,13 +68,13 @@ namespace fenvoTo.Tests
             badguy last = Play.Game.Farmers.m_FarmerGroups[1].BadGuy[0];
             WorldKillGuards(1);
             WorldPut(pilot + new Vector3(150, 0, 0), pilot);
-            Assert.False(WorldUntil(() => last.Health > 0 && badguy.m_PilotSaved, 4));
+            Assert.False(Play.Within(() => last.Health > 0 && badguy.m_PilotSaved, 4));
             Assert.Equal(badguy.STATE_COMBAT, Play.Game.Farmers.m_Pilot.BadGuy.State);
 
             WorldPut(pilot + new Vector3(420, 0, 0), pilot);
             WorldKillGuards(0);
             Play.WaitFor(() => Play.Game.Farmers.m_Pilot.BadGuy.State == badguy.STATE_PATROL, "the pilot to stop fighting");
-            Assert.False(WorldUntil(() => badguy.m_PilotSaved, 4));
+            Assert.False(Play.Within(() => badguy.m_PilotSaved, 4));
 
             WorldPut(pilot + new Vector3(250, 0, 0), pilot);
             Play.WaitFor(() => badguy.m_PilotSaved, "the pilot to be saved", 10);
@@ -114,13 +114,13 @@ namespace fenvoTo.Tests
                         }
                         Play.WaitFor(() => fps.GetHealth() >= 95.0f, "the player to recover");
                     }
-                    WorldPress("X", () => fps.GetCurWeaponAmmoInMag() > 0, "a rocket loaded");
+                    Play.PressUntil("X", () => fps.GetCurWeaponAmmoInMag() > 0, "a rocket loaded");
                     // A rocket that met a tree is fired again from a little aside.
                     double angle = shot * (shot % 2 == 0 ? 0.3 : -0.3);
                     Vector3 from = pos + (back * (float)Math.Cos(angle) + side * (float)Math.Sin(angle)) * 1100.0f;
                     WorldPut(from, pos + new Vector3(0, 45, 0));
                     Play.Pad("RightTrigger 8");
-                    WorldUntil(() =>
+                    Play.Within(() =>
                     {
                         lowest = Math.Min(lowest, fps.GetHealth());
                         return mgnest.m_MGNest[nest].blown;
@@ -142,7 +142,7 @@ namespace fenvoTo.Tests
             float outside = (float)Math.Sqrt(3560.0 * 3560.0 - (eye - pos.Y) * (eye - pos.Y));
             float inside = (float)Math.Sqrt(3440.0 * 3440.0 - (eye - pos.Y) * (eye - pos.Y));
             WorldPut(pos + new Vector3(0, 0, outside), pos);
-            Assert.False(WorldUntil(() => fps.GetHealth() < 100.0f, 3));
+            Assert.False(Play.Within(() => fps.GetHealth() < 100.0f, 3));
 
             WorldPut(pos + new Vector3(0, 0, inside), pos);
             Play.WaitFor(() => fps.GetHealth() < 95.0f, "the nest's fire", 10);
@@ -158,7 +158,7 @@ namespace fenvoTo.Tests
             Play.WaitForText("Press Y To Search Camp [White]", mark);
 
             mark = Play.Mark;
-            WorldPress("Y", () => Play.Game.Shed.m_Sheds[0].searched, "the camp to be searched");
+            Play.PressUntil("Y", () => Play.Game.Shed.m_Sheds[0].searched, "the camp to be searched");
             Play.WaitForText("Maps To Border Crossing Found [White]", mark);
             Assert.True(sheds.m_Done);
             Assert.Same(helicopter.m_Route2, helicopter.m_CurrentRoute);
@@ -177,13 +177,13 @@ namespace fenvoTo.Tests
             int mark = Play.Mark;
             WorldPut(camp + new Vector3(outside, 0, 0), camp);
             Play.Pad("Y");
-            Assert.False(WorldUntil(() => Play.Saw("Press Y To Search Camp", mark) || Play.Game.Shed.m_Sheds[6].searched, 2));
+            Assert.False(Play.Within(() => Play.Saw("Press Y To Search Camp", mark) || Play.Game.Shed.m_Sheds[6].searched, 2));
 
             mark = Play.Mark;
             WorldPut(camp + new Vector3(700, 0, 0), camp);
             Play.WaitForText("Press Y To Search Camp [White]", mark);
             mark = Play.Mark;
-            WorldPress("Y", () => Play.Game.Shed.m_Sheds[6].searched, "the camp to be searched");
+            Play.PressUntil("Y", () => Play.Game.Shed.m_Sheds[6].searched, "the camp to be searched");
             Play.WaitForText("Camp Searched [White]", mark);
             Assert.False(sheds.m_Done);
             Assert.NotSame(helicopter.m_Route2, helicopter.m_CurrentRoute);
@@ -199,7 +199,7 @@ namespace fenvoTo.Tests
             Play.WaitForText("Press Y To Set Exsplosives [White]", mark);
 
             mark = Play.Mark;
-            WorldPress("Y", () => cabins.m_Cabins[3].timer < 6.0f, "the fuse to be lit");
+            Play.PressUntil("Y", () => cabins.m_Cabins[3].timer < 6.0f, "the fuse to be lit");
             Play.WaitForText("TIMER: 5.9", mark);
             float lit = cabins.m_Cabins[3].timer;
             Play.WaitFor(() => cabins.m_Cabins[3].timer < lit - 0.05f, "the timer to count down");
@@ -238,19 +238,19 @@ namespace fenvoTo.Tests
             Vector3 far = landmines.m_LandMines[2].pos;
             float at950 = (float)Math.Sqrt(950.0 * 950.0 - (eye - far.Y) * (eye - far.Y));
             WorldPut(far - new Vector3(0, 0, at950), far);
-            WorldPress("RightTrigger 12", () => landmines.m_LandMines[2].blown, "the far mine to blow");
-            Assert.False(WorldUntil(() => fps.GetHealth() < 100.0f, 1));
+            Play.PressUntil("RightTrigger 12", () => landmines.m_LandMines[2].blown, "the far mine to blow");
+            Assert.False(Play.Within(() => fps.GetHealth() < 100.0f, 1));
 
             Vector3 near = landmines.m_LandMines[0].pos;
             float at800 = (float)Math.Sqrt(800.0 * 800.0 - (eye - near.Y) * (eye - near.Y));
             WorldPut(near - new Vector3(0, 0, at800), near);
             float lowest = 100.0f;
-            WorldPress("RightTrigger 12", () =>
+            Play.PressUntil("RightTrigger 12", () =>
             {
                 lowest = Math.Min(lowest, fps.GetHealth());
                 return landmines.m_LandMines[0].blown;
             }, "the near mine to blow");
-            WorldUntil(() => { lowest = Math.Min(lowest, fps.GetHealth()); return false; }, 0.3);
+            Play.Within(() => { lowest = Math.Min(lowest, fps.GetHealth()); return false; }, 0.3);
             // (1 - 800²/900²) · 200 ≈ 42 off 100.
             Assert.InRange(lowest, 50.0f, 62.0f);
         }
@@ -276,7 +276,7 @@ namespace fenvoTo.Tests
             WorldOnFoot();
             Vector3 camp = Play.Game.Shed.m_Sheds[0].pos;
             WorldPut(camp + new Vector3(600, 0, 0), camp);
-            WorldPress("Y", () => sheds.m_Done, "the maps");
+            Play.PressUntil("Y", () => sheds.m_Done, "the maps");
 
             // The pickup flight is a minute long; the helicopter is moved along its route to the pickup point.
             Vector3 pickup = helicopter.m_Route2[0];
@@ -348,26 +348,12 @@ namespace fenvoTo.Tests
         private static void WorldOnFoot()
         {
             Play.NewMission();
-            WorldTutorialsSeen();
-            WorldPress("Y", () => helicopter.m_CurrentRoute != helicopter.m_Route0 || helicopter.m_RouteIndex <= 0, "the intro to be skipped");
+            Play.TutorialsSeen();
+            Play.Continue();
+            Play.PressUntil("Y", () => helicopter.m_CurrentRoute != helicopter.m_Route0 || helicopter.m_RouteIndex <= 0, "the intro to be skipped");
             Play.WaitFor(() => !Play.Game.Huey.m_AttachedToHuey, "the step-off", 20);
-            WorldTutorialsSeen();
-        }
-
-        private static void WorldTutorialsSeen()
-        {
-            Game1.m_HitTutorial = 2;
-            Game1.m_GrenadeTutorial = 2;
-            Game1.m_KillTutorial = 2;
-            Game1.m_RPGTutorial = 2;
-            Game1.m_PilotTutorial = 2;
-            Game1.m_GetRPGTutorial = 2;
-            Game1.m_AimAssistTutorial = 2;
-            if (Play.Get<bool>(typeof(Game1), "m_FreezeRender"))
-            {
-                Play.Pad("A");
-                Play.WaitFor(() => !Play.Get<bool>(typeof(Game1), "m_FreezeRender"), "the tutorial to close");
-            }
+            Play.TutorialsSeen();
+            Play.Continue();
         }
 
         /// <summary>Puts the player at a spot (on the ground), looking at a point.</summary>
@@ -411,34 +397,6 @@ namespace fenvoTo.Tests
                     }
                 }
             });
-        }
-
-        /// <summary>Presses a button until the game has taken it (a press can fall between two updates).</summary>
-        private static void WorldPress(string button, Func<bool> done, string what)
-        {
-            for (int i = 0; i < 4 && !done(); i++)
-            {
-                Play.Pad(button);
-                if (WorldUntil(done, 3))
-                {
-                    return;
-                }
-            }
-            Play.WaitFor(done, what, 1);
-        }
-
-        private static bool WorldUntil(Func<bool> condition, double seconds)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > end)
-                {
-                    return false;
-                }
-                Thread.Sleep(20);
-            }
-            return true;
         }
 
         /// <summary>

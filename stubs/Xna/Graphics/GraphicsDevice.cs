@@ -11,7 +11,6 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         private readonly RenderState m_RenderState = new RenderState();
         private readonly SamplerStateCollection m_SamplerStates = new SamplerStateCollection();
-        private readonly TextureCollection m_Textures = new TextureCollection();
         private readonly TextureCollection m_VertexTextures = new TextureCollection();
         private readonly VertexStreamCollection m_Vertices = new VertexStreamCollection();
         private readonly RenderTarget2D[] m_RenderTargets = new RenderTarget2D[4];
@@ -43,11 +42,6 @@ namespace Microsoft.Xna.Framework.Graphics
         public SamplerStateCollection SamplerStates
         {
             get { return m_SamplerStates; }
-        }
-
-        public TextureCollection Textures
-        {
-            get { return m_Textures; }
         }
 
         public TextureCollection VertexTextures
@@ -88,11 +82,6 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex,
             int numVertices, int startIndex, int primitiveCount)
-        {
-        }
-
-        public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset,
-            int primitiveCount) where T : struct
         {
         }
     }
