@@ -44,6 +44,8 @@ namespace fenvoTo
                   // At 0.005 per unit of game time with 16 per frame, a full fade from 1.0 takes
                   // about 13 frames.
                   m_FadeScalar-=m_GameTime*0.005f;
+                  // One step a frame: waits out the frame time that the step took off.
+                  Thread.Sleep((int)m_GameTime);
                }
                if (m_FadeScalar<=0.0f)
                {
@@ -995,11 +997,9 @@ namespace fenvoTo
                iRightPlaneNormal.Normalize();
                float rightD=-Vector3.Dot(iRightPlaneNormal, iEyePos);
 
-               // Marking status 2 hands the slot to the render side. The fields are written after
-               // the status while the mutex is not held, so the consumer must not read a slot
-               // before its update flags are processed.
-               m_DataQueue[m_DataQueueUpdate].status=2;
-
+               // The slot is filled under the mutex, so tree, grass and terrain never read it
+               // half-written, and it is marked 2 only once every field is in place.
+               m_UpdateMutex.WaitOne();
                m_DataQueue[m_DataQueueUpdate].eyePos=iEyePos;
                m_DataQueue[m_DataQueueUpdate].eyePosAdjust=iEyePosAdjust;
                m_DataQueue[m_DataQueueUpdate].lookAt=iLookAt;
@@ -1046,6 +1046,9 @@ namespace fenvoTo
                m_DataQueue[m_DataQueueUpdate].grassUpdate=false;
                m_DataQueue[m_DataQueueUpdate].terrainUpdate=false;
                m_DataQueue[m_DataQueueUpdate].treeUpdate=false;
+               // Marking status 2 hands the slot to the render side.
+               m_DataQueue[m_DataQueueUpdate].status=2;
+               m_UpdateMutex.ReleaseMutex();
 
                // Yields the core between frames; the next frame then waits at the queue check
                // above.

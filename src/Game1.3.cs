@@ -404,9 +404,9 @@ namespace fenvoTo
             {
                 init = true;
             }
-            // Milliseconds is only the millisecond component of the elapsed time, from 0 to 999. A
-            // frame longer than one second passes a wrapped value to Input.Update.
-            m_GameTime = gameTime.ElapsedGameTime.Milliseconds;
+            // The whole elapsed time in milliseconds, so a frame longer than one second is not
+            // wrapped.
+            m_GameTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             Input.Update(m_GameTime);
 
             // m_GuideActive latches on when the guide opens. It is cleared further down only once

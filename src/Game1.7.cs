@@ -179,10 +179,12 @@ namespace fenvoTo
 				GetDevice().VertexTextures[0] = Terrian.GetHeightMap();
 				Grass.RenderAABB( );
 			}
-			// Restores the player camera saved before the overwrite. This runs outside the mutex,
-			// so another thread reading the slot in between sees the overhead matrices.
+			// Restores the player camera saved before the overwrite, under the mutex like the
+			// overwrite itself.
+			m_UpdateMutex.WaitOne();
 			m_DataQueue[rqIndex].view = view;
 			m_DataQueue[rqIndex].projection = projection;
+			m_UpdateMutex.ReleaseMutex();
 		}
 
 		static EffectParametersStruct effectParams = new EffectParametersStruct();

@@ -273,7 +273,7 @@ namespace fenvoTo
                 m_fRand = mEffect.Parameters["fRand"];
                 m_bSighted = mEffect.Parameters["bSighted"];
 
-                m_T_TerrainDepth = mEffect.Techniques["T_TerrainDept"];
+                m_T_TerrainDepth = mEffect.Techniques["T_TerrainDepth"];
                 // Techniques are only fetched here. Choosing one for a draw happens elsewhere, by
                 // assigning one of these handles as the effect's current technique.
                 m_T_TerrainTexture = mEffect.Techniques["T_TerrainTexture"];

@@ -228,12 +228,12 @@ namespace fenvoTo
         public static Boolean m_UpdateStarted;
         public static float m_GameTime;
         public static GameTime m_GameTimeSave;
-        public static Boolean m_MutexIsSet;
+        public static volatile Boolean m_MutexIsSet;
         public static int m_DataQueueUpdate;
         public static int m_DataQueueRender;
         public static DataQueue[] m_DataQueue = null;
         public fenvoTo.engine.render.terrian Terrian = new fenvoTo.engine.render.terrian();
-        public Boolean TerrianInitalized;
+        public volatile Boolean TerrianInitalized;
         private Vector4 m_Ambient = new Vector4(0f, 0f, 0f, 1);
         private Vector3 m_Pos;
         public static float m_AspectRatio = 0;
@@ -446,29 +446,38 @@ namespace fenvoTo
                 return;
 
             StorageContainer Container = m_StorageDevice.OpenContainer("KGB");
-            // The file always holds exactly four lines, each "true" or "false", one per unlock
-            // slot in index order. ReadUnlock expects this layout.
-            StreamWriter Out = new StreamWriter(Container.Path + "\\KGBUnLocks.txt");
-
-            int i;
-
-            // kgbUnlock.Unlocked must have at least 4 entries, or indexing throws.
-            for (i = 0; i < 4; i++)
+            StreamWriter Out = null;
+            try
             {
-                if (kgbUnlock.Unlocked[i])
+                // The file always holds exactly four lines, each "true" or "false", one per unlock
+                // slot in index order. ReadUnlock expects this layout.
+                Out = new StreamWriter(Container.Path + "\\KGBUnLocks.txt");
+
+                int i;
+
+                // kgbUnlock.Unlocked must have at least 4 entries, or indexing throws.
+                for (i = 0; i < 4; i++)
                 {
-                    Out.WriteLine("true");
-                }
-                else
-                {
-                    Out.WriteLine("false");
+                    if (kgbUnlock.Unlocked[i])
+                    {
+                        Out.WriteLine("true");
+                    }
+                    else
+                    {
+                        Out.WriteLine("false");
+                    }
                 }
             }
-
-            // The writer is closed before the container is disposed, so the data is flushed while
-            // the container is still open.
-            Out.Close();
-            Container.Dispose();
+            finally
+            {
+                // The writer is closed before the container is disposed, so the data is flushed
+                // while the container is still open, also when writing throws.
+                if (Out != null)
+                {
+                    Out.Close();
+                }
+                Container.Dispose();
+            }
         }
 
         public static void ReadUnlock(ref KGBUnLock kgbUnlock)

@@ -39,9 +39,9 @@ namespace fenvoTo
             SurfaceFormat format = adapter.CurrentDisplayMode.Format;
             DisplayMode mode = adapter.CurrentDisplayMode;
 
-            // Quality level 1 is used together with four samples per pixel. The device must
-            // support that combination for this format.
-            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 1;
+            // Quality level 0, the first one, is used together with four samples per pixel. The
+            // device must support that combination for this format.
+            e.GraphicsDeviceInformation.PresentationParameters.MultiSampleQuality = 0;
             e.GraphicsDeviceInformation.PresentationParameters.MultiSampleType = MultiSampleType.FourSamples;
 
             // These values are the ones the device receives, so they take precedence over the
@@ -50,7 +50,7 @@ namespace fenvoTo
             e.GraphicsDeviceInformation.PresentationParameters.BackBufferHeight = 576;
             e.GraphicsDeviceInformation.PresentationParameters.BackBufferFormat = SurfaceFormat.Color;
             // Gives a 24-bit depth buffer with an 8-bit stencil in one surface.
-            e.GraphicsDeviceInformation.PresentationParameters.AutoDepthStencilFormat = DepthFormat.Depth24Stencil8Single;
+            e.GraphicsDeviceInformation.PresentationParameters.AutoDepthStencilFormat = DepthFormat.Depth24Stencil8;
             e.GraphicsDeviceInformation.PresentationParameters.EnableAutoDepthStencil = true;
 
             
