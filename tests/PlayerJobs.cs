@@ -252,6 +252,33 @@ namespace fenvoTo.Tests
             badguy gunner = PlayerGunner();
             int mag = fps.GetCurWeaponAmmoInMag();
             int health = gunner.Health;
+
+            // A shot through a farmer and on into the gunner behind him hits the farmer.
+            badguy farmer = null;
+            int farmerHealth = 0;
+            PlayerAtFrameEdge(() =>
+            {
+                Vector3 to = gunner.BadGuyPos + new Vector3(0.0f, 129.0f, 0.0f);
+                foreach (engine.level.FarmerGroup group in Play.Game.Farmers.m_FarmerGroups)
+                {
+                    for (int j = 0; farmer == null && group.render && j < group.numBadGuy; j++)
+                    {
+                        Vector3 dir = to - group.BadGuy[j].BadGuyPos - new Vector3(0.0f, 129.0f, 0.0f);
+                        dir.Normalize();
+                        Vector3 from = group.BadGuy[j].BadGuyPos + new Vector3(0.0f, 129.0f, 0.0f) - dir * 300.0f;
+                        if (group.BadGuy[j].Health > 0 && group.BadGuy[j].Intersect(ref from, ref dir) && gunner.Intersect(ref from, ref dir))
+                        {
+                            farmer = group.BadGuy[j];
+                            farmerHealth = farmer.Health;
+                            Assert.True(Play.Game.Farmers.Intersect(ref from, ref dir, 0.0f));
+                        }
+                    }
+                }
+            });
+            Assert.NotNull(farmer);
+            Assert.True(farmer.Health < farmerHealth);
+            Assert.Equal(health, gunner.Health);
+
             int mark = Play.Mark;
             Play.Pad("RightTrigger 30");
             Play.WaitFor(() => gunner.Health < health, "the soldier to be hit");

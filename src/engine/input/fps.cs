@@ -1712,7 +1712,7 @@ namespace fenvoTo.engine.input
                 {
                     particles.SpawnMuzzleFlash(ref bulletSpawn, ref bodyForce, true);
 
-                    if (m_TracerBullet == 3)
+                    if (m_TracerBullet >= 3)
                     {
                         particles.SpawnTracerBullet(ref bulletSpawn, ref vecLine, true);
                         m_TracerBullet = 0;

@@ -133,17 +133,13 @@ namespace fenvoTo.engine.input
             m_InputMutex.ReleaseMutex();
             return returnVal;
         }
-        /// <summary>
-        /// The value returned is the field read after the mutex is released, not the local copy
-        /// taken inside it.
-        /// </summary>
         public static bool GetRun()
         {
             
             m_InputMutex.WaitOne();
             Boolean tf = run;
             m_InputMutex.ReleaseMutex();
-            return run;
+            return tf;
         }
         public static bool GetSighted()
         {
@@ -256,7 +252,7 @@ namespace fenvoTo.engine.input
             GamePadState controllerState = GamePad.GetState(controllingPlayer);
             // Until a pad presses Start, nothing else is read and the snapshot is left unchanged.
             // The first pad found with Start held becomes the controlling player and picks the
-            // storage device.
+            // storage device. Without a connected pad, the keyboard path below picks it on Enter.
             if (!m_ControllerSet)
             {
                 controllingPlayer = (PlayerIndex)0;
@@ -272,7 +268,10 @@ namespace fenvoTo.engine.input
                         return;
                     }
                 }
-                return;
+                if (controllerState.IsConnected)
+                {
+                    return;
+                }
 
             }
             // A connected pad takes priority. The keyboard and mouse path runs only when the
@@ -703,13 +702,11 @@ namespace fenvoTo.engine.input
             sighted        = wantsSighted;
             move           = wantsMove;
             look           = wantsLook;
-            m_InputMutex.ReleaseMutex();
 
             m_SoftTargetInfluence = Vector3.Zero;
 
             // On this helicopter route, jump, aim and weapon switching are forced off, and firing
-            // is also forced off for the first route points. These writes happen after the mutex
-            // is released.
+            // is also forced off for the first route points, in the same locked frame.
             if (render.helicopter.m_CurrentRoute == render.helicopter.m_Route3)
             {
 
@@ -721,6 +718,7 @@ namespace fenvoTo.engine.input
                     fire = false;
                 }
             }
+            m_InputMutex.ReleaseMutex();
         }
         /// <summary>
         /// Reflects the keyboard state from the last Update that read the keyboard, so it is not

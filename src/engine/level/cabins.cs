@@ -236,8 +236,9 @@ namespace fenvoTo.engine.level
                 Vector3 dif = (eyepos - m_Cabins[y].cabnPos);
                 float len = dif.LengthSquared();
 
-                // Squared radius of 9000 units (90000 * 900 = 8.1e7 = 9000²).
-                if (len < 90000.0f * 900.0f)      //NOTE LENGTH IS SQUARED
+                // Squared radius of 9000 units (90000 * 900 = 8.1e7 = 9000²). A lit fuse cabin is
+                // updated at any distance, so its fuse burns on until it blows.
+                if (len < 90000.0f * 900.0f || (y == 3 && m_Cabins[y].timer < 6.0f && m_Cabins[y].blown == false))      //NOTE LENGTH IS SQUARED
                 {
                     m_Cabins[y].render = true;
 
@@ -263,7 +264,7 @@ namespace fenvoTo.engine.level
                                 // Projects the marker point to screen space for the on-screen
                                 // prompt; the divide by Z below is the perspective divide.
                                 m_ExplosivesPos = Vector3.Transform(m_ExplosivesPos, tmpViewProj);
-                                if (m_ExplosivesPos.Z < 6000.0f)
+                                if (m_ExplosivesPos.Z > 0.0f && m_ExplosivesPos.Z < 6000.0f)
                                 {
                                     m_ExplosivesPos.X = m_ExplosivesPos.X / m_ExplosivesPos.Z;
                                     m_ExplosivesPos.Y = m_ExplosivesPos.Y / m_ExplosivesPos.Z;
@@ -335,7 +336,7 @@ namespace fenvoTo.engine.level
                         m_AmmoPos = m_Cabins[y].cabnPos + m_Cabins[y].ammoPos;
                         m_AmmoPos.Y += 90.0f;
                         m_AmmoPos = Vector3.Transform(m_AmmoPos, tmpViewProj);
-                        if (m_AmmoPos.Z < 6000.0f)
+                        if (m_AmmoPos.Z > 0.0f && m_AmmoPos.Z < 6000.0f)
                         {
                             m_AmmoPos.X = m_AmmoPos.X / m_AmmoPos.Z;
                             m_AmmoPos.Y = m_AmmoPos.Y / m_AmmoPos.Z;
@@ -455,7 +456,7 @@ namespace fenvoTo.engine.level
                     {
                         // Shows the wreck only once the timer has gone past 0.15 below zero; the
                         // intact hut with its bomb stays until then.
-                        if (m_Cabins[i].blown == true && m_Cabins[i].timer < 0.15f)
+                        if (m_Cabins[i].blown == true && m_Cabins[i].timer < -0.15f)
                         {
                             m_CabinBlown.m_PropTransform[rqIndex] = matTransform;
                             m_CabinBlown.Draw(renderPass, rqIndex);

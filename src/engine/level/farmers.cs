@@ -701,13 +701,14 @@ namespace fenvoTo.engine.level
             if (!badguy.m_PilotSaved && helicopter.m_DrawCrash)
             {
                 // Projects the point 280 units above the pilot to screen space for the rescue
-                // marker. Points 15000 or more units deep hide the marker by zeroing it.
+                // marker. Points behind the eye or 15000 or more units deep hide the marker by
+                // zeroing it.
                 Matrix pmat = Game1.m_DataQueue[rqIndex].view * Game1.m_DataQueue[rqIndex].projection;
                 m_PilotMsgPos = m_Pilot.BadGuy.BadGuyPos;
                 m_PilotMsgPos.Y += 280.0f;
                 m_PilotMsgPos = Vector3.Transform(m_PilotMsgPos, pmat);
 
-                if (m_PilotMsgPos.Z < 15000.0f)
+                if (m_PilotMsgPos.Z > 0.0f && m_PilotMsgPos.Z < 15000.0f)
                 {
                     m_PilotMsgPos.X /= m_PilotMsgPos.Z;
                     m_PilotMsgPos.Y /= m_PilotMsgPos.Z;
@@ -807,6 +808,7 @@ namespace fenvoTo.engine.level
                     m_FarmerGroups[i].render = true;
 
                     //calc dis sqrs, 
+                    int numAlive = 0;
                     for (int j = 0; j < m_FarmerGroups[i].numBadGuy; j++)
                     {
                         vec = pos - m_FarmerGroups[i].BadGuy[j].BadGuyPos;
@@ -822,6 +824,10 @@ namespace fenvoTo.engine.level
                             m_FarmerGroups[i].BadGuy[j].Health <= 0)
                         {
                             forceCombat = true;
+                        }
+                        if (m_FarmerGroups[i].BadGuy[j].Health > 0)
+                        {
+                            numAlive++;
                         }
                     }
                     //sort by dis
@@ -839,7 +845,6 @@ namespace fenvoTo.engine.level
                     }
 
                     //draw and udpate in order
-                    int numAlive = 0;
                     for (int j = 0; j < m_FarmerGroups[i].numBadGuy; j++)
                     {
                         badguy bg;
@@ -870,7 +875,6 @@ namespace fenvoTo.engine.level
 
                         if (bg.Health > 0)
                         {
-                            numAlive++;
                             m_InRender = true;
                             const float BAD_GUY_COMBAT_DIS = 5000.0f;
 
@@ -957,7 +961,7 @@ namespace fenvoTo.engine.level
                                 Vector3 rightAngle = Vector3.UnitX;
                                 for (int k = 0; k < m_FarmerGroups[i].numBadGuy; k++)
                                 {
-                                    if (k != j)
+                                    if (!bg.Equals(m_FarmerGroups[i].BadGuy[k]))
                                     {
                                         // Adds up offsets away from the other members, starting
                                         // from +X so the sum is never zero. This spreads shooters
@@ -1054,6 +1058,7 @@ namespace fenvoTo.engine.level
             bool ret = false;
 
             badguy intersectBG = null;
+            float intersectDisSqr = float.MaxValue;
 
             for (int i = 0; i < NUM_FARMER_GROUPS; i++)
             {
@@ -1100,6 +1105,7 @@ namespace fenvoTo.engine.level
                     if (intersectIndex >= 0)
                     {
                         intersectBG = m_FarmerGroups[i].BadGuy[intersectIndex];
+                        intersectDisSqr = disSqrIndex;
                         ret = true;
                         break;
                     }
@@ -1107,8 +1113,8 @@ namespace fenvoTo.engine.level
             }
 
             // The M60, sniper and RPG loops each break only out of their own loop. A later loop
-            // can overwrite intersectBG, so the last category hit is the one that takes damage,
-            // even if a farmer was chosen above.
+            // takes the hit only from an enemy nearer the ray origin than the one already chosen,
+            // so a farmer in front of a gunner takes the damage, not the gunner.
             for (int i = 0; i < NUM_M60S; i++)
             {
                 if (m_M60s[i].render)
@@ -1117,9 +1123,11 @@ namespace fenvoTo.engine.level
                     // rockets.
                     if (m_M60s[i].BadGuy.Health > 0 &&
                         !m_M60s[i].BadGuy.IsMGNest() &&
+                        (pos - m_M60s[i].BadGuy.BadGuyPos).LengthSquared() < intersectDisSqr &&
                         m_M60s[i].BadGuy.Intersect(ref pos, ref dir))
                     {
                         intersectBG = m_M60s[i].BadGuy;
+                        intersectDisSqr = (pos - m_M60s[i].BadGuy.BadGuyPos).LengthSquared();
                         ret = true;
                         break;
                     }
@@ -1131,9 +1139,11 @@ namespace fenvoTo.engine.level
                 if (m_Snipers[i].render)
                 {
                     if (m_Snipers[i].BadGuy.Health > 0 &&
+                        (pos - m_Snipers[i].BadGuy.BadGuyPos).LengthSquared() < intersectDisSqr &&
                         m_Snipers[i].BadGuy.Intersect(ref pos, ref dir))
                     {
                         intersectBG = m_Snipers[i].BadGuy;
+                        intersectDisSqr = (pos - m_Snipers[i].BadGuy.BadGuyPos).LengthSquared();
                         ret = true;
                         break;
                     }
@@ -1145,9 +1155,11 @@ namespace fenvoTo.engine.level
                 if (m_RPGs[i].render)
                 {
                     if (m_RPGs[i].BadGuy.Health > 0 &&
+                        (pos - m_RPGs[i].BadGuy.BadGuyPos).LengthSquared() < intersectDisSqr &&
                         m_RPGs[i].BadGuy.Intersect(ref pos, ref dir))
                     {
                         intersectBG = m_RPGs[i].BadGuy;
+                        intersectDisSqr = (pos - m_RPGs[i].BadGuy.BadGuyPos).LengthSquared();
                         ret = true;
                         break;
                     }
