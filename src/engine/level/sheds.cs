@@ -119,8 +119,9 @@ namespace fenvoTo.engine.level
 						m_MapsPos.Y += 90.0f;
 						m_MapsPos = Vector3.Transform(m_MapsPos, transform);
 						// After the view-projection transform, Z holds the depth, because
-						// Vector3.Transform drops W. Past a depth of 6000 the marker is hidden.
-						if (m_MapsPos.Z < 6000)
+						// Vector3.Transform drops W. Behind the eye or past a depth of 6000 the
+						// marker is hidden.
+						if (m_MapsPos.Z > 0 && m_MapsPos.Z < 6000)
 						{
 							// Dividing by depth gives a screen-space position.
 							m_MapsPos.X = m_MapsPos.X / m_MapsPos.Z;
