@@ -789,6 +789,9 @@ namespace fenvoTo
                         m_FadeScalar=0.0f;
                         m_InMenu=false;
                         m_MenuDeploying=false;
+                        // A menu request that the HUD latched while this menu was opening is
+                        // dropped, so the mission does not fall straight back into the menu.
+                        m_MenuOpening=false;
                         // A zero saved position means the menu was never opened from play, so the
                         // menu camera position is kept.
                         if ((m_MenuPosSave).Length() != 0.0f)

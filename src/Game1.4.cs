@@ -37,7 +37,7 @@ namespace fenvoTo
                         Draw2D(m_StartScreen);
 
                         // draw the press start blinker
-                        blinkPressStart += gameTime.ElapsedGameTime.Milliseconds * 0.001f;
+                        blinkPressStart += (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.001f;
                         // The timer runs in seconds over a one-second cycle: the text is hidden
                         // for the first half, shown for the second half, then the timer resets.
                         if (blinkPressStart > 1.0f)

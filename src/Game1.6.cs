@@ -53,10 +53,9 @@ namespace fenvoTo
             {
                 if (m_AchevmentMessTimer > 0)
                 {
-                    // ElapsedRealTime.Milliseconds is only the millisecond part of the elapsed
-                    // time, from 0 to 999. Each frame takes off ms * 0.0005, so a 16 ms frame
+                    // Each frame takes off its whole elapsed ms * 0.0005, so a 16 ms frame
                     // removes 0.008 and a timer of 2.0 lasts about 250 such frames.
-                    m_AchevmentMessTimer -= (GetGameTime().ElapsedRealTime.Milliseconds  * 0.0005f);
+                    m_AchevmentMessTimer -= ((float)GetGameTime().ElapsedRealTime.TotalMilliseconds  * 0.0005f);
                     {
                         Viewport vp = graphics.GraphicsDevice.Viewport;
                         Vector2 mess = new Vector2(vp.Width / 2, (graphics.GraphicsDevice.Viewport.Height / 1.1f));

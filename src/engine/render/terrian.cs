@@ -122,7 +122,7 @@ namespace fenvoTo.engine.render
             eyePos.Y = 0f;
             Game1.m_UpdateMutex.WaitOne();
             // The flag is set under the mutex so the next Update on this slot returns early.
-            Game1.m_DataQueue[Game1.m_DataQueueUpdate].terrainUpdate = true;
+            Game1.m_DataQueue[index].terrainUpdate = true;
             Game1.m_UpdateMutex.ReleaseMutex();
         }
 
