@@ -72,6 +72,33 @@ namespace fenvoTo.Tests
         }
 
         [Fact]
+        public void J15_ATreeIsHitAsItIsDrawnTurnedByItsOwnYaw()
+        {
+            ActOnFoot();
+            tree.TreeInstanceStruct t = Play.Get<tree.TreeGridStruct[]>(typeof(tree), "m_TreeGrid")
+                .SelectMany(g => g.treeList.Cast<tree.TreeInstanceStruct>()).OrderBy(i => ActFlat(i.position - s_ActQuiet)).First();
+            ActPlace(t.position - Vector3.UnitX * 600, 0, 0);
+            // A level ray at the trunk, then the same ray turned back by the tree's yaw at the tree
+            // with no yaw: both meet the trunk at the same distance.
+            float yaw = t.rotation.Y;
+            Vector3 axis = t.position + Vector3.UnitY * 178;
+            Vector3 from = axis - Vector3.UnitX * 150;
+            Vector3 dir = Vector3.UnitX;
+            float turned = ActTreeHit(from, dir);
+            Matrix back = Matrix.CreateRotationY(-yaw);
+            t.rotation.Y = 0;
+            try
+            {
+                float still = ActTreeHit(axis + Vector3.Transform(from - axis, back), Vector3.Transform(dir, back));
+                Assert.Equal(still, turned, 1);
+            }
+            finally
+            {
+                t.rotation.Y = yaw;
+            }
+        }
+
+        [Fact]
         public void J20_GunfireParticlesLiveUntilTheirLifeEnds()
         {
             ActOnFoot();
@@ -137,6 +164,20 @@ namespace fenvoTo.Tests
             Play.PressUntil("X", () => fps.m_rpgAmmo < rockets, "a reload");
             Assert.Equal(rockets - 1, fps.m_rpgAmmo);
             Play.WaitFor(() => fps.GetCurWeaponAmmoInMag() == 1, "the next rocket in the tube", 5);
+
+            // A rocket launched just off a rock's face flies on away from it.
+            RockStruct rock = ActQuietRock();
+            ActPlace(rock.pos - Vector3.UnitX * 400, 0, 0);
+            Vector3 away = Vector3.Transform(Vector3.UnitX, Matrix.CreateRotationY(rock.yaw));
+            Vector3 launch = rock.pos + away * 110 + Vector3.UnitY * 80;
+            Vector3 back = -away;
+            Vector3 normal = Vector3.Zero;
+            float behind = 0;
+            Play.WaitFor(() => rocks.Intersect(ref launch, ref back, ref normal, ref behind), "the rock just behind the launch", 10);
+            slot = Array.FindIndex(rpg.m_Grenades, r => !r.use);
+            PlayerAtFrameEdge(() => rpg.Shoot(launch, away, fps.m_Pos, away, false, false));
+            Play.WaitFor(() => !rpg.m_Grenades[slot].use, "the rocket off the rock to explode", 10);
+            Assert.True(ActFlat(rpg.m_Grenades[slot].pos - rock.pos) > 300);
         }
 
         [Fact]
@@ -395,6 +436,16 @@ namespace fenvoTo.Tests
         {
             RockGRidStruct[] grid = Play.Get<RockGRidStruct[]>(typeof(rocks), "m_RockGrid");
             return grid.SelectMany(g => g.rocks.Take(g.numRocks)).First(r => ActFlat(r.pos - new Vector3(22775, 0, 48041)) < 1);
+        }
+
+        /// <summary>How far along the ray the trees are hit, once the tree queue holds them.</summary>
+        private static float ActTreeHit(Vector3 from, Vector3 dir)
+        {
+            Vector3 normal = Vector3.Zero;
+            float hit = 0;
+            int material = 0;
+            Play.WaitFor(() => Play.Game.Tree.Intersect(ref from, ref dir, ref normal, ref hit, ref material), "the tree in the ray", 10);
+            return hit;
         }
 
         private static int ActParticles(Color kind, Vector3 near, float radius)

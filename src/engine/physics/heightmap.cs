@@ -85,10 +85,8 @@ namespace fenvoTo.engine.physics
             {
                 for (int iZ = 0; iZ < (int)m_SizeZ; iZ++)
                 {
-                    // This loop indexes row-major by X while the rest of the class uses x + z *
-                    // sizeX; the two only agree because every sample gets the same transform,
-                    // which requires a square map.
-                    int idx = (iX * (int)m_SizeX) + iZ;
+                    // Indexed x + z * sizeX, as in the rest of the class.
+                    int idx = iX + (iZ * (int)m_SizeX);
                     // Converts raw 0..1 samples to world height, e.g. 0.5 becomes 0.5 * 4000 - 200
                     // = 1800, and 0 becomes -200.
                     m_HeightMap[idx] = (m_HeightMap[idx] * HEIGHT_SCALE) - SEA_LEVEL;
@@ -145,11 +143,10 @@ namespace fenvoTo.engine.physics
                         }
                     }
 
-                    // The min and max heights are stretched, most likely to give the box slack;
-                    // with a positive minimum this raises the floor, so the box bottom can sit
-                    // above the lowest sample.
-                    minMax[0].Y *= 1.90f;
-                    minMax[1].Y *= 2.10f;
+                    // The min and max heights are doubled for the halving in Set and pushed out by
+                    // a tenth of their size, so the box encloses its samples whatever their sign.
+                    minMax[0].Y = (minMax[0].Y * 2.0f) - Math.Abs(minMax[0].Y * 0.10f);
+                    minMax[1].Y = (minMax[1].Y * 2.0f) + Math.Abs(minMax[1].Y * 0.10f);
 
 
                     m_GridAABB[x][z] = new aabb();
@@ -253,8 +250,9 @@ namespace fenvoTo.engine.physics
             Vector3 p2 = new Vector3(0.0f, 0.0f, m_Scale);
             
             p0.Y = m_HeightMap[idx];
-            p1.Y = m_HeightMap[idxx];
-            p2.Y = m_HeightMap[idxy];
+            // A neighbour on the lower side is mirrored to the upper side, keeping the slope.
+            p1.Y = (nx < inx) ? (2.0f * p0.Y) - m_HeightMap[idxx] : m_HeightMap[idxx];
+            p2.Y = (ny < iny) ? (2.0f * p0.Y) - m_HeightMap[idxy] : m_HeightMap[idxy];
 
             Vector3 res1 = p1 - p0;
             Vector3 res2 = p2 - p0;
@@ -327,15 +325,16 @@ namespace fenvoTo.engine.physics
                 float l2 = MathHelper.Lerp(m_HeightMap[idxy], m_HeightMap[idxxy], localX);
                 float lfin = MathHelper.Lerp(l1, l2, localZ);
                                
-                // A sample below -16 is treated as a water hit; X and Z are halved back to world
-                // units before they are returned.
-                if (hitTest.Y < -16.0f)
+                // A point below -16 in world height is treated as a water hit; the point and the
+                // parameter are halved back to world units before they are returned.
+                if ((hitTest.Y * 0.5f) < -16.0f)
                 {
                     hitPoint = hitTest;
                     hitPoint.X *= 0.5f;
+                    hitPoint.Y *= 0.5f;
                     hitPoint.Z *= 0.5f;
                     normal = Vector3.UnitY;
-                    return lineParam;
+                    return lineParam * 0.5f;
                 }
 
                 Vector3 a = Vector3.Zero;

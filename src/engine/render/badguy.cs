@@ -901,7 +901,8 @@ namespace fenvoTo.engine.render
                 m_BadGuyHead = math.math.Vec3Lerp(m_BadGuyHead, m_BadGuyNextHead, gameTime * 0.0075f);
                 m_BadGuyHead.Normalize();
 
-                // m_HeadingOffset is only ever added to, and only Reset sets it back to zero.
+                // The farmer group update zeroes m_HeadingOffset before each call, so only this
+                // update's pushes move the soldier.
                 m_BadGuyPos += m_HeadingOffset * 0.2f;
 
                 if (m_State == STATE_COMBAT)
@@ -1261,10 +1262,10 @@ namespace fenvoTo.engine.render
                         //Add Dust
                         Vector3 giveToHeightMap = Vector3.UnitY;
 
-                        // Both offsets fall in [-400, 0), so missed rounds throw dust only to the
-                        // negative X and negative Z side of the target.
-                        float dderrX = ((float)m_Random.NextDouble() * 400.0f) - 400.0f;
-                        float dderrZ = ((float)m_Random.NextDouble() * 400.0f) - 400.0f;
+                        // Both offsets fall in [-400, 400), so missed rounds throw dust all around
+                        // the target.
+                        float dderrX = ((float)m_Random.NextDouble() * 800.0f) - 400.0f;
+                        float dderrZ = ((float)m_Random.NextDouble() * 800.0f) - 400.0f;
                         Vector3 dustHit = new Vector3( dderrX + m_TargetPos.X, 0.0f, dderrZ + m_TargetPos.Z  );
                         dustHit.Y = heightmap.Intersect(dustHit, ref giveToHeightMap);
 
@@ -1278,10 +1279,10 @@ namespace fenvoTo.engine.render
                         Vector3 targetDir = m_TargetPos;
                         targetDir -= m_WeaponTransform[rqIndex].Translation;
                         Vector3 tracerPos = m_WeaponTransform[rqIndex].Translation;
-                        // The jitter is (r + 0.5) * 16 - 8 with r in [0,1), which gives 0 to 16
-                        // units added to X and Z before normalizing.
-                        targetDir.X += (((float)m_Random.NextDouble() + 0.5f) * 16.0f - 8.0f);
-                        targetDir.Z += (((float)m_Random.NextDouble() + 0.5f) * 16.0f - 8.0f);
+                        // The jitter is r * 16 - 8 with r in [0,1), which gives -8 to 8 units
+                        // added to X and Z before normalizing.
+                        targetDir.X += (((float)m_Random.NextDouble()) * 16.0f - 8.0f);
+                        targetDir.Z += (((float)m_Random.NextDouble()) * 16.0f - 8.0f);
                         targetDir.Normalize();
                         particles.SpawnTracerBullet(ref tracerPos, ref targetDir, false);
 

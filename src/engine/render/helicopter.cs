@@ -745,7 +745,7 @@ namespace fenvoTo.engine.render
             m_HeliTransform[rqIndex].Forward = up;
             m_HeliTransform[rqIndex].Up = m_HeliUp;
             m_HeliTransform[rqIndex].Right = Vector3.Cross(up, m_HeliUp);
-            m_HeliTransform[rqIndex].Right.Normalize();
+            m_HeliTransform[rqIndex].Right *= 1.0f / m_HeliTransform[rqIndex].Right.Length();
             m_HeliRight = m_HeliTransform[rqIndex].Right;
             // The scale is applied after the axes are set and before the translation. It also
             // scales the M60 and camera offsets computed below.

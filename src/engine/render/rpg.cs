@@ -243,10 +243,10 @@ namespace fenvoTo.engine.render
                         {
                             Vector3 grenadePos = m_Grenades[i].pos;
                             Vector3 grenadePosLast = m_Grenades[i].posLast;
-                            // The ray runs backwards from last position to current one. It starts
+                            // The ray runs from last position to current one. It starts
                             // at posLast and len is the distance moved, so a hit point is posLast
                             // + dir * t.
-                            Vector3 dir = grenadePosLast - grenadePos;
+                            Vector3 dir = grenadePos - grenadePosLast;
 
                             Vector3 v = new Vector3(0f, 1f, 0f);
                             Vector3 norm = new Vector3(0f, 1f, 0f);
@@ -356,7 +356,7 @@ namespace fenvoTo.engine.render
                             // Vibration uses the same falloff as the blast sound, times 0.75:
                             // strength 0.75 next to the player, zero at 20000 units or beyond.
                             float vol = 1f - dif.Length() * 0.00005f;
-                            vol *= 0.75f;
+                            vol = (vol < 0f ? 0f : vol) * 0.75f;
                             fenvoTo.engine.input.input.SetControllerVibration(vol, 0.7f, 0f);
 
                             if (helicopter.m_CurrentRoute != helicopter.m_Route3) {

@@ -36,10 +36,10 @@ namespace fenvoTo.engine.render {
         };
 
         private static Vector3[] norms = new Vector3[5] {
-            new Vector3(0f, 0f, -1f),
+            new Vector3(0f, 0f, 1f),
             new Vector3(-1f, 0f, 0f),
             new Vector3(1f, 0f, 0f),
-            new Vector3(0f, 0f, 1f),
+            new Vector3(0f, 0f, -1f),
             new Vector3(0f, -1f, 0f)
         };
 

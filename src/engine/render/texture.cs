@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace fenvoTo.engine.render {
@@ -11,11 +12,11 @@ namespace fenvoTo.engine.render {
 
             int nMipMapCount = texture.LevelCount - 1;
 
-            int width = texture.Width / 2, height = texture.Height / 2;
+            // A side never shrinks below one texel, as with the texture's own levels.
+            int width = Math.Max(texture.Width / 2, 1), height = Math.Max(texture.Height / 2, 1);
 
-            // Starts at level 1 because level 0 is the base image. The last level is never
-            // written, since the loop stops before LevelCount - 1.
-            for (int mipLevel = 1; mipLevel < nMipMapCount; ++mipLevel) {
+            // Starts at level 1 because level 0 is the base image, and runs to the last level.
+            for (int mipLevel = 1; mipLevel <= nMipMapCount; ++mipLevel) {
                 int index = 0,
                     widthScale = texture.Width / width,
                     heightScale = texture.Height / height;
@@ -25,10 +26,10 @@ namespace fenvoTo.engine.render {
                     for (int h = 0; h < height; ++h) {
                         // Writes the rows of this level tightly packed, width texels apart, so
                         // SetData can take the first width * height entries.
-                        int mipIndex = w * width + h;
+                        int mipIndex = h * width + w;
                         // Reads every scale-th texel of the base image. At level 1 of a 256x256
                         // texture, both scales are 2.
-                        int dataCopyIndex = index * texture.Width + dataIndex;
+                        int dataCopyIndex = dataIndex * texture.Width + index;
                         mipData[mipIndex] = textureData[dataCopyIndex];
                         dataIndex += heightScale;
                     }
@@ -37,8 +38,8 @@ namespace fenvoTo.engine.render {
 
                 texture.SetData<uint>(mipLevel, null, mipData, 0, width * height, SetDataOptions.None);
 
-                width /= 2;
-                height /= 2;
+                width = Math.Max(width / 2, 1);
+                height = Math.Max(height / 2, 1);
             }
         }
     }

@@ -386,7 +386,7 @@ namespace fenvoTo.engine.render
             }
 
             Game1.m_UpdateMutex.WaitOne();
-            Game1.m_DataQueue[Game1.m_DataQueueUpdate].treeUpdate = true;
+            Game1.m_DataQueue[qi].treeUpdate = true;
             Game1.m_UpdateMutex.ReleaseMutex();
 
         }
@@ -662,7 +662,7 @@ namespace fenvoTo.engine.render
                 if (m_RenderQueue[qi][j].distance >= (7000 * 7000))
                     continue;
                 pos1.Y += 48;
-                Matrix position = Matrix.Identity;
+                Matrix position = Matrix.CreateRotationY(t.rotation.Y);
 
                 position.Translation += pos1;
 
@@ -671,24 +671,24 @@ namespace fenvoTo.engine.render
                     BoundingSphere mysphere = element.bSphere;
                     // The collision sphere was doubled in Add, so this broad test lets through
                     // more than the mesh alone.
-                    mysphere.Center = mysphere.Center + position.Translation;
+                    mysphere.Center = Vector3.Transform(mysphere.Center, position);
                     float? result = mysphere.Intersects(ray);
 
                     if (result != null)
                     {                    
                         int ic = 0;
                         // The index data is read as a triangle list, three shorts per primitive.
-                        // The vertices are already in bone space, so only the raised position is
-                        // added.
+                        // The vertices are already in bone space, so only the tree's own turn and
+                        // the raised position are applied, as in Draw.
                         for (int i = 0; i < element.numPrim; i++)
                         {
                             int i0 = (int)(element.indexBuff)[ic++];
                             int i1 = (int)(element.indexBuff)[ic++];
                             int i2 = (int)(element.indexBuff)[ic++];
                             
-                            Vector3 v0 = (element.vertxBuff)[i0].pos + pos1;
-                            Vector3 v1 = (element.vertxBuff)[i1].pos + pos1;
-                            Vector3 v2 = (element.vertxBuff)[i2].pos + pos1;
+                            Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, position);
+                            Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, position);
+                            Vector3 v2 = Vector3.Transform((element.vertxBuff)[i2].pos, position);
 
                             float num = 0;
                             if (math.math.IntersectRayTriangle(ref pos, ref dir, ref v0, ref v1, ref v2, ref num))
@@ -836,8 +836,8 @@ namespace fenvoTo.engine.render
                     // Intersect.
                     c.bSphere.Radius = c.bSphere.Radius * 2.0f;
                     c.bSphere.Center = Vector3.Transform(c.bSphere.Center, l_bone);
-                    // Vertices are moved into bone space once here, so Intersect only adds the
-                    // tree position.
+                    // Vertices are moved into bone space once here, so Intersect only applies the
+                    // tree's own turn and position.
                     for (int i = 0; i < c.numVert; i++)
                     {
                         (c.vertxBuff)[i].pos = Vector3.Transform((c.vertxBuff)[i].pos, l_bone);
@@ -1043,8 +1043,8 @@ namespace fenvoTo.engine.render
                     Matrix l_View = Matrix.CreateLookAt(a, b, Vector3.Up);
                     Matrix l_Projection = Matrix.CreateOrthographic(sph.Radius * t.lodScale.Y, sph.Radius * t.lodScale.Y, 1.0f, 80000.0f);
                     
-                    RenderTarget2D l_renderTexture = new RenderTarget2D(l_device, LOD_TEXTURE_HEIGHT, LOD_TEXTURE_HEIGHT, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
-                    DepthStencilBuffer currentDepth = new DepthStencilBuffer(l_device, LOD_TEXTURE_HEIGHT, LOD_TEXTURE_HEIGHT, DepthFormat.Depth24Stencil8);
+                    RenderTarget2D l_renderTexture = m_LODRenderTexture;
+                    DepthStencilBuffer currentDepth = m_LODRenderDepth;
                     DepthStencilBuffer mainDepth = l_device.DepthStencilBuffer;
 
                     l_device.RenderState.CullMode = CullMode.None;
