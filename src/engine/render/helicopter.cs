@@ -242,6 +242,8 @@ namespace fenvoTo.engine.render
             
             m_HeliModel = Program.GetGame().Content.Load<Model>("models\\Vehicles\\huey");
             m_HeliTexture = Program.GetGame().Content.Load<Texture2D>("textures\\huey");
+            // As for the wreck and the soldiers, the normal map slot takes the same texture.
+            m_HeliNormalMap = Program.GetGame().Content.Load<Texture2D>("textures\\huey");
             m_HeliModelCrash = new prop();
             m_HeliModelCrash.Initialize("models\\Vehicles\\hueycrash", "textures\\hueycrash", "textures\\hueycrash");
             if(m_SoundInit == false)
