@@ -34,7 +34,7 @@ namespace fenvoTo.Tests
         {
             Play.NewMission();
             Play.OpenInGameMenu();
-            // What Y does while riding out at the end of a mission (Game1.2.cs), after the intro.
+            // What Y does while riding out at the end of a mission (Game1.UpdateThread.cs), after the intro.
             Play.Game.Huey.SkipIntro = true;
             int mark = Play.Mark;
             Play.NewMission();
