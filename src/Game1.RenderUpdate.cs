@@ -31,11 +31,9 @@ namespace fenvoTo
         {
             GameTime gameTime = GetGameTime();
 
-            float localTime = m_secoundsCount;
-
             // Per-second statistics. TotalGameTime.Seconds only runs from 0 to 59, so this test
             // fires once whenever the whole-second value changes, not on a total elapsed count.
-            if (localTime != gameTime.TotalGameTime.Seconds)
+            if (m_secoundsCount != gameTime.TotalGameTime.Seconds)
             {
                 m_secoundsCount = gameTime.TotalGameTime.Seconds;
 
@@ -392,7 +390,7 @@ namespace fenvoTo
 
             // Damage blend grows with health: health 40 gives 0.7, and health of about 57 or more
             // is capped at 1. It has no lower clamp.
-            float DamageBlend = 0.0175f * (float)fps.GetHealth();
+            float DamageBlend = 0.0175f * fps.GetHealth();
             if (DamageBlend > 1.0f)
                 DamageBlend = 1.0f;
 

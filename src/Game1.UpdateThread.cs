@@ -23,9 +23,7 @@ namespace fenvoTo
       {
          // Pins this loop to a fixed hardware thread so it does not share a core with the thread
          // that consumes the data queue. The mask value is passed through as given.
-         Thread loopThread = Thread.CurrentThread;
-         int[] iAffinityMask = { 5 };
-         loopThread.SetProcessorAffinity(iAffinityMask);
+         Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
          // Signals that the update thread is running; this is set once, before the first frame is
          // produced.
          m_MutexIsSet=true;
@@ -539,8 +537,7 @@ namespace fenvoTo
                      if ((iDelta).LengthSquared() < m_MGNestAheadRad)
                      {
                         m_MGNestAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("mgnestahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("mgnestahead");
                         vCue.Play();
                      }
                   }
@@ -550,8 +547,7 @@ namespace fenvoTo
                      if ((iDelta).LengthSquared() < m_MineFieldAheadRad)
                      {
                         m_MineFieldAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("landminesahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("landminesahead");
                         vCue.Play();
                      }
                   }
@@ -563,8 +559,7 @@ namespace fenvoTo
                      if (iDelta.X>m_AmmoDumpAheadPos.X && iDelta.Z>m_AmmoDumpAheadPos.Z)
                      {
                         m_AmmoDumpAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("ammodumpahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("ammodumpahead");
                         vCue.Play();
                      }
                   }
