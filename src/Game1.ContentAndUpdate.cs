@@ -350,7 +350,7 @@ namespace fenvoTo
 
             // Sets the three button prompts to empty rather than null so they can be drawn before
             // any message is set.
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < MAX_DATA_QUEUE; i++)
             {
                 m_ButtonMessage[i] = "";
             }

@@ -287,7 +287,7 @@ namespace fenvoTo
 		public static Mutex m_RenderRequestMutex = new Mutex();
 		public static bool m_RenderPresentedRequest = false;
 		public static bool m_RenderPresented = false;
-		public static string[] m_ButtonMessage = new string[3];
+		public static string[] m_ButtonMessage = new string[MAX_DATA_QUEUE];
 		public static string m_AchevmentMessage = "";
 		public static float m_AchevmentMessTimer = 0.0f;
 		public static int m_HitTutorial = 0;

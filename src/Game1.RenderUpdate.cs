@@ -67,7 +67,7 @@ namespace fenvoTo
 
                 // Status 1 marks a slot the update thread has completely filled. The mutex has to
                 // be released before the early return, or the update thread would block forever.
-                if (m_DataQueue[currentDataQueue].status != 1)
+                if (m_DataQueue[currentDataQueue].status != DATA_QUEUE_FULL)
                 {
                     m_numRenderMissCount++;
                     m_UpdateMutex.ReleaseMutex();
@@ -646,13 +646,13 @@ namespace fenvoTo
 
              // Clearing the status lets the update thread refill this slot. If it were not
              // cleared, the slot would stay marked ready and be drawn again.
-             m_DataQueue[currentDataQueue].status = 0;
+             m_DataQueue[currentDataQueue].status = DATA_QUEUE_EMPTY;
 
              m_UpdateMutex.WaitOne();
              // The render cursor moves around three slots under the mutex. This keeps its reads
              // and writes in step with the update thread's.
              m_DataQueueRender++;
-             if (m_DataQueueRender >= 3)
+             if (m_DataQueueRender >= MAX_DATA_QUEUE)
                  m_DataQueueRender = 0;
              m_UpdateMutex.ReleaseMutex();
 

@@ -132,15 +132,15 @@ namespace fenvoTo
                m_UpdateMutex.WaitOne();
                // Status 2 means this thread has filled the slot. Once tree, grass and terrain have
                // all flagged it as consumed, the slot is marked 1 and the write index moves on.
-               if (m_DataQueue[m_DataQueueUpdate].status == 2 &&
+               if (m_DataQueue[m_DataQueueUpdate].status == DATA_QUEUE_UPDATING &&
                   m_DataQueue[m_DataQueueUpdate].treeUpdate &&
                   m_DataQueue[m_DataQueueUpdate].grassUpdate &&
                   TerrianInitalized && m_DataQueue[m_DataQueueUpdate].terrainUpdate)
                {
-                  m_DataQueue[m_DataQueueUpdate].status=1;
+                  m_DataQueue[m_DataQueueUpdate].status=DATA_QUEUE_FULL;
                   m_DataQueueUpdate++;
                   // Wraps the write index over the three slots, so the index always lies in 0..2.
-                  if (m_DataQueueUpdate>=3)
+                  if (m_DataQueueUpdate>=MAX_DATA_QUEUE)
                   {
                      m_DataQueueUpdate=0;
                   }
@@ -148,7 +148,7 @@ namespace fenvoTo
                // The update only writes into a slot whose status is 0. This thread never sets 0
                // itself, so it waits here until the other side frees the slot. This caps how far
                // the update can run ahead of the renderer.
-               if (m_DataQueue[m_DataQueueUpdate].status != 0)
+               if (m_DataQueue[m_DataQueueUpdate].status != DATA_QUEUE_EMPTY)
                {
                   // The mutex must be released before continue, or the render side would block for
                   // good.
@@ -1045,7 +1045,7 @@ namespace fenvoTo
                m_DataQueue[m_DataQueueUpdate].terrainUpdate=false;
                m_DataQueue[m_DataQueueUpdate].treeUpdate=false;
                // Marking status 2 hands the slot to the render side.
-               m_DataQueue[m_DataQueueUpdate].status=2;
+               m_DataQueue[m_DataQueueUpdate].status=DATA_QUEUE_UPDATING;
                m_UpdateMutex.ReleaseMutex();
 
                // Yields the core between frames; the next frame then waits at the queue check
