@@ -273,31 +273,31 @@ namespace fenvoTo
                 
                 // Only the first tutorial flag that equals 1, in this order, is shown in a frame.
                 // Flags with other values do not show a pop-up.
-                if (m_GrenadeTutorial == 1)
+                if (m_GrenadeTutorial == TUTORIAL_DRAW)
                 {
                     msg = "         THIS IS A GRENADE\n This Icon Points In The Direction\nOf The Grenade, You Have About\n     3 Secounds To Get Back\n      PRESS A TO CONTINUE";
                 }
-                else if (m_HitTutorial == 1)
+                else if (m_HitTutorial == TUTORIAL_DRAW)
                 {
                     msg = "THIS IS DAMAGE TO YOUR HEALTH\n  This Icon Points In The Direction\n       The Damage Came From\n        PRESS A TO CONTINUE";
                 }
-                else if (m_KillTutorial == 1)
+                else if (m_KillTutorial == TUTORIAL_DRAW)
                 {
                     msg = "      THIS IS YOUR FIRST KILL\nYou Can Pick Up A Dead Enemies\n      Weapon And Ammunition\n       PRESS A TO CONTINUE";
                 }
-                else if (m_RPGTutorial == 1)
+                else if (m_RPGTutorial == TUTORIAL_DRAW)
                 {
                     msg = "      THIS IS AN RPG... RUN!\nRPG's Have A Large Blast Radius\n    Run To The Side To Avoid\n      PRESS A TO CONTINUE";
                 }
-                else if (m_PilotTutorial == 1)
+                else if (m_PilotTutorial == TUTORIAL_DRAW)
                 {
                     msg = "  RESCUE THE PILOT!\n\nPRESS A TO CONTINUE";
                 }
-                else if (m_GetRPGTutorial == 1)
+                else if (m_GetRPGTutorial == TUTORIAL_DRAW)
                 {
                     msg = "This RPG Can Be Used To Destroy MG Nest\n MG Nest Are Sandbag Structures On Hills\n              PRESS A TO CONTINUE";
                 }
-                else if (m_AimAssistTutorial == 1)
+                else if (m_AimAssistTutorial == TUTORIAL_DRAW)
                 {
                     msg = "                    Aim Assist Is Enabled\n                     When You Zoom In\n        You Will Target The Closest Enemy\nYou Can Disable Aim Assist In The Controls Menu\n                 PRESS A TO CONTINUE";
                 }
@@ -552,13 +552,13 @@ namespace fenvoTo
 						    engine.input.fps.GetWeapon().InitType( m_MySelectedWepon );
 					    }
 
-					    m_HitTutorial = 0;
-					    m_GrenadeTutorial = 0;
-					    m_KillTutorial = 0;
-					    m_RPGTutorial = 0;
-					    m_PilotTutorial = 0;
-					    m_GetRPGTutorial = 0;
-                        m_AimAssistTutorial = 0;
+					    m_HitTutorial = TUTORIAL_READY;
+					    m_GrenadeTutorial = TUTORIAL_READY;
+					    m_KillTutorial = TUTORIAL_READY;
+					    m_RPGTutorial = TUTORIAL_READY;
+					    m_PilotTutorial = TUTORIAL_READY;
+					    m_GetRPGTutorial = TUTORIAL_READY;
+                        m_AimAssistTutorial = TUTORIAL_READY;
 
                         m_MGNestAheadPlayed = false;
                         m_MineFieldAheadPlayed = false;

@@ -290,13 +290,13 @@ namespace fenvoTo
 		public static string[] m_ButtonMessage = new string[MAX_DATA_QUEUE];
 		public static string m_AchevmentMessage = "";
 		public static float m_AchevmentMessTimer = 0.0f;
-		public static int m_HitTutorial = 0;
-		public static int m_GrenadeTutorial = 0;
-		public static int m_KillTutorial = 0;
-		public static int m_RPGTutorial = 0;
-		public static int m_PilotTutorial = 0;
-		public static int m_GetRPGTutorial = 0;
-		public static int m_AimAssistTutorial = 0;
+		public static int m_HitTutorial = TUTORIAL_READY;
+		public static int m_GrenadeTutorial = TUTORIAL_READY;
+		public static int m_KillTutorial = TUTORIAL_READY;
+		public static int m_RPGTutorial = TUTORIAL_READY;
+		public static int m_PilotTutorial = TUTORIAL_READY;
+		public static int m_GetRPGTutorial = TUTORIAL_READY;
+		public static int m_AimAssistTutorial = TUTORIAL_READY;
 
 		static float[] tmpScale = new float[8];
 		static Color[] tmpColor = new Color[8];

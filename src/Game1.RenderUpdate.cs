@@ -529,8 +529,8 @@ namespace fenvoTo
                             pass.End();
                         }
 
-                        if (m_HitTutorial == 0)
-                            m_HitTutorial = 1;
+                        if (m_HitTutorial == TUTORIAL_READY)
+                            m_HitTutorial = TUTORIAL_DRAW;
                     }
                 }
 
@@ -568,8 +568,8 @@ namespace fenvoTo
                             pass.End();
                         }
 
-                        if (m_GrenadeTutorial == 0)
-                            m_GrenadeTutorial = 1;
+                        if (m_GrenadeTutorial == TUTORIAL_READY)
+                            m_GrenadeTutorial = TUTORIAL_DRAW;
                     }
                 }
 

@@ -77,33 +77,33 @@ namespace fenvoTo
                      // Only the first tutorial in this order that is showing (state 1) is marked
                      // seen (state 2) per unfreeze. If two are pending, the next one freezes the
                      // game again on the next frame.
-                     if (m_GrenadeTutorial==1)
+                     if (m_GrenadeTutorial==TUTORIAL_DRAW)
                      {
-                        m_GrenadeTutorial=2;
+                        m_GrenadeTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_HitTutorial==1)
+                     else if (m_HitTutorial==TUTORIAL_DRAW)
                      {
-                        m_HitTutorial=2;
+                        m_HitTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_KillTutorial==1)
+                     else if (m_KillTutorial==TUTORIAL_DRAW)
                      {
-                        m_KillTutorial=2;
+                        m_KillTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_RPGTutorial==1)
+                     else if (m_RPGTutorial==TUTORIAL_DRAW)
                      {
-                        m_RPGTutorial=2;
+                        m_RPGTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_PilotTutorial == 1)
+                     else if (m_PilotTutorial == TUTORIAL_DRAW)
                      {
-                        m_PilotTutorial=2;
+                        m_PilotTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_GetRPGTutorial == 1)
+                     else if (m_GetRPGTutorial == TUTORIAL_DRAW)
                      {
-                        m_GetRPGTutorial=2;
+                        m_GetRPGTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_AimAssistTutorial == 1)
+                     else if (m_AimAssistTutorial == TUTORIAL_DRAW)
                      {
-                        m_AimAssistTutorial=2;
+                        m_AimAssistTutorial=TUTORIAL_DONE;
                      }
                   }
                   else
@@ -111,7 +111,7 @@ namespace fenvoTo
                      continue;
                   }
                }
-               else if (Input.IsKeyDown(Keys.P) || m_HitTutorial==1 || m_GrenadeTutorial==1 || m_KillTutorial==1 || m_RPGTutorial==1 || m_PilotTutorial==1 || m_GetRPGTutorial==1 || m_AimAssistTutorial==1)
+               else if (Input.IsKeyDown(Keys.P) || m_HitTutorial==TUTORIAL_DRAW || m_GrenadeTutorial==TUTORIAL_DRAW || m_KillTutorial==TUTORIAL_DRAW || m_RPGTutorial==TUTORIAL_DRAW || m_PilotTutorial==TUTORIAL_DRAW || m_GetRPGTutorial==TUTORIAL_DRAW || m_AimAssistTutorial==TUTORIAL_DRAW)
                {
                   m_FreezeRender=true;
                   AudioCategory vCat=m_AmbientEngine.GetCategory("huey");
@@ -865,9 +865,9 @@ namespace fenvoTo
                   {
                      // The first sighted aim with aim assist, outside the intro route, raises that
                      // tutorial, which freezes the game on the next frame.
-                     if (input.input.m_AimAssist && m_AimAssistTutorial==0 && render.helicopter.m_CurrentRoute!=render.helicopter.m_Route0)
+                     if (input.input.m_AimAssist && m_AimAssistTutorial==TUTORIAL_READY && render.helicopter.m_CurrentRoute!=render.helicopter.m_Route0)
                      {
-                        m_AimAssistTutorial=1;
+                        m_AimAssistTutorial=TUTORIAL_DRAW;
                      }
                      float iSightFov=(float)Math.PI/7.5f;
                      m_FOV=math.math.fltLerp(m_FOV, iSightFov, 0.25f);
