@@ -211,16 +211,16 @@ namespace fenvoTo
 
             // Reflection and refraction run at 256 by 256 and need their own 256 depth buffers,
             // because a depth buffer smaller than the bound target cannot be used.
-            reflectTex = new RenderTarget2D(graphics.GraphicsDevice, 256, 256, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
-            depthReflectTex = new RenderTarget2D(graphics.GraphicsDevice, 256, 256, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
-            reflectDepth = new DepthStencilBuffer(graphics.GraphicsDevice, 256, 256, DepthFormat.Depth24Stencil8);
+            reflectTex = new RenderTarget2D(graphics.GraphicsDevice, REFLECT_TEX_SIZE, REFLECT_TEX_SIZE, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            depthReflectTex = new RenderTarget2D(graphics.GraphicsDevice, REFLECT_TEX_SIZE, REFLECT_TEX_SIZE, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            reflectDepth = new DepthStencilBuffer(graphics.GraphicsDevice, REFLECT_TEX_SIZE, REFLECT_TEX_SIZE, DepthFormat.Depth24Stencil8);
 
             refractTex = new RenderTarget2D(graphics.GraphicsDevice, 256, 256, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
             refractDepth = new DepthStencilBuffer(graphics.GraphicsDevice, 256, 256, DepthFormat.Depth24Stencil8);
             // These 1024 by 576 targets share combineDepth, which must keep the same size.
-            terrainTargetX = new RenderTarget2D(graphics.GraphicsDevice, 1024, 576, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
-            terrainTargetY = new RenderTarget2D(graphics.GraphicsDevice, 1024, 576, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
-            mainRenderTarget = new RenderTarget2D(graphics.GraphicsDevice, 1024, 576, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            terrainTargetX = new RenderTarget2D(graphics.GraphicsDevice, TERRAIN_TEX_WIDTH, TERRAIN_TEX_HEIGHT, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            terrainTargetY = new RenderTarget2D(graphics.GraphicsDevice, TERRAIN_TEX_WIDTH, TERRAIN_TEX_HEIGHT, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
+            mainRenderTarget = new RenderTarget2D(graphics.GraphicsDevice, RENDER_TEX_WIDTH, RENDER_TEX_HEIGHT, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
 
             renderFrustum = new RenderTarget2D(graphics.GraphicsDevice, 512, 512, 1, SurfaceFormat.Color, RenderTargetUsage.PreserveContents);
             renderFrustumDepth = new DepthStencilBuffer(graphics.GraphicsDevice, 512, 512, DepthFormat.Depth24Stencil8);
