@@ -194,7 +194,7 @@ namespace fenvoTo
                             // marker overrides it briefly and the saved value is restored after
                             // the draw. Without the restore, the next full-screen present would
                             // fade by the marker's value.
-                            float safeFont = m_FadeScalar;
+                            float savedFadeScalar = m_FadeScalar;
 
                             
 
@@ -212,7 +212,7 @@ namespace fenvoTo
 
                             Draw2D(m_PilotPosTex, ref billMat, true, false);
 
-                            m_FadeScalar = safeFont;
+                            m_FadeScalar = savedFadeScalar;
                         }
 
                     }

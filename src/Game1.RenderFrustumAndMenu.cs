@@ -455,7 +455,7 @@ namespace fenvoTo
 
 			// Counts the rows actually drawn so that hidden entries leave no gaps; it is separate
 			// from the option index.
-			int yolk = 0;
+			int row = 0;
 			Vector2 OrginY = Vector2.Zero;
 			for( int i2 = 0; i2 < m_Menus[m_MenuDepth].numberOptions; i2++ )
 			{
@@ -468,8 +468,8 @@ namespace fenvoTo
 						scale = 0.75f;
 						color = Color.Gray;
 						ScreenPos1 = FontPos;
-						ScreenPos1.Y += yolk * 28;
-						yolk++;
+						ScreenPos1.Y += row * 28;
+						row++;
 
 						if( i2 == m_Menu0Selected )
 						{

@@ -91,7 +91,7 @@ namespace fenvoTo
                 Matrix lightProj0 = m_DataQueue[currentDataQueue].lightProj0;
                 Matrix lightProj1 = m_DataQueue[currentDataQueue].lightProj1;
                 Matrix mapMatrix = m_DataQueue[currentDataQueue].mapMatrix;
-                Matrix erkerMatrix = m_DataQueue[currentDataQueue].markerMatrix;
+                Matrix markerMatrix = m_DataQueue[currentDataQueue].markerMatrix;
                 Plane nearPlane = m_DataQueue[currentDataQueue].nearPlane;
                 float globalTime = m_DataQueue[currentDataQueue].gameTime;
 
@@ -626,7 +626,7 @@ namespace fenvoTo
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
                     if (index == 1)
-                        effectParams.m_matWorld.SetValue(erkerMatrix);
+                        effectParams.m_matWorld.SetValue(markerMatrix);
 
                     pass.Begin();
                     graphics.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);

@@ -553,10 +553,10 @@ namespace fenvoTo
                   }
                   if (m_AmmoDumpAheadPlayed==false && Huey.m_AttachedToHuey==false)
                   {
-                     Vector3 iDelta=input.fps.GetEyePos();
+                     Vector3 iPos=input.fps.GetEyePos();
                      // The ammo dump callout uses a quadrant test, firing when the player passes
                      // the point in both X and Z, rather than a radius.
-                     if (iDelta.X>m_AmmoDumpAheadPos.X && iDelta.Z>m_AmmoDumpAheadPos.Z)
+                     if (iPos.X>m_AmmoDumpAheadPos.X && iPos.Z>m_AmmoDumpAheadPos.Z)
                      {
                         m_AmmoDumpAheadPlayed=true;
                         Cue vCue=m_AmbientSoundBank.GetCue("ammodumpahead");
