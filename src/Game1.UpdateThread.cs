@@ -23,9 +23,7 @@ namespace fenvoTo
       {
          // Pins this loop to a fixed hardware thread so it does not share a core with the thread
          // that consumes the data queue. The mask value is passed through as given.
-         Thread loopThread = Thread.CurrentThread;
-         int[] iAffinityMask = { 5 };
-         loopThread.SetProcessorAffinity(iAffinityMask);
+         Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });
          // Signals that the update thread is running; this is set once, before the first frame is
          // produced.
          m_MutexIsSet=true;
@@ -79,33 +77,33 @@ namespace fenvoTo
                      // Only the first tutorial in this order that is showing (state 1) is marked
                      // seen (state 2) per unfreeze. If two are pending, the next one freezes the
                      // game again on the next frame.
-                     if (m_GrenadeTutorial==1)
+                     if (m_GrenadeTutorial==TUTORIAL_DRAW)
                      {
-                        m_GrenadeTutorial=2;
+                        m_GrenadeTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_HitTutorial==1)
+                     else if (m_HitTutorial==TUTORIAL_DRAW)
                      {
-                        m_HitTutorial=2;
+                        m_HitTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_KillTutorial==1)
+                     else if (m_KillTutorial==TUTORIAL_DRAW)
                      {
-                        m_KillTutorial=2;
+                        m_KillTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_RPGTutorial==1)
+                     else if (m_RPGTutorial==TUTORIAL_DRAW)
                      {
-                        m_RPGTutorial=2;
+                        m_RPGTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_PilotTutorial == 1)
+                     else if (m_PilotTutorial == TUTORIAL_DRAW)
                      {
-                        m_PilotTutorial=2;
+                        m_PilotTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_GetRPGTutorial == 1)
+                     else if (m_GetRPGTutorial == TUTORIAL_DRAW)
                      {
-                        m_GetRPGTutorial=2;
+                        m_GetRPGTutorial=TUTORIAL_DONE;
                      }
-                     else if (m_AimAssistTutorial == 1)
+                     else if (m_AimAssistTutorial == TUTORIAL_DRAW)
                      {
-                        m_AimAssistTutorial=2;
+                        m_AimAssistTutorial=TUTORIAL_DONE;
                      }
                   }
                   else
@@ -113,7 +111,7 @@ namespace fenvoTo
                      continue;
                   }
                }
-               else if (Input.IsKeyDown(Keys.P) || m_HitTutorial==1 || m_GrenadeTutorial==1 || m_KillTutorial==1 || m_RPGTutorial==1 || m_PilotTutorial==1 || m_GetRPGTutorial==1 || m_AimAssistTutorial==1)
+               else if (Input.IsKeyDown(Keys.P) || m_HitTutorial==TUTORIAL_DRAW || m_GrenadeTutorial==TUTORIAL_DRAW || m_KillTutorial==TUTORIAL_DRAW || m_RPGTutorial==TUTORIAL_DRAW || m_PilotTutorial==TUTORIAL_DRAW || m_GetRPGTutorial==TUTORIAL_DRAW || m_AimAssistTutorial==TUTORIAL_DRAW)
                {
                   m_FreezeRender=true;
                   AudioCategory vCat=m_AmbientEngine.GetCategory("huey");
@@ -134,15 +132,15 @@ namespace fenvoTo
                m_UpdateMutex.WaitOne();
                // Status 2 means this thread has filled the slot. Once tree, grass and terrain have
                // all flagged it as consumed, the slot is marked 1 and the write index moves on.
-               if (m_DataQueue[m_DataQueueUpdate].status == 2 &&
+               if (m_DataQueue[m_DataQueueUpdate].status == DATA_QUEUE_UPDATING &&
                   m_DataQueue[m_DataQueueUpdate].treeUpdate &&
                   m_DataQueue[m_DataQueueUpdate].grassUpdate &&
                   TerrianInitalized && m_DataQueue[m_DataQueueUpdate].terrainUpdate)
                {
-                  m_DataQueue[m_DataQueueUpdate].status=1;
+                  m_DataQueue[m_DataQueueUpdate].status=DATA_QUEUE_FULL;
                   m_DataQueueUpdate++;
                   // Wraps the write index over the three slots, so the index always lies in 0..2.
-                  if (m_DataQueueUpdate>=3)
+                  if (m_DataQueueUpdate>=MAX_DATA_QUEUE)
                   {
                      m_DataQueueUpdate=0;
                   }
@@ -150,7 +148,7 @@ namespace fenvoTo
                // The update only writes into a slot whose status is 0. This thread never sets 0
                // itself, so it waits here until the other side frees the slot. This caps how far
                // the update can run ahead of the renderer.
-               if (m_DataQueue[m_DataQueueUpdate].status != 0)
+               if (m_DataQueue[m_DataQueueUpdate].status != DATA_QUEUE_EMPTY)
                {
                   // The mutex must be released before continue, or the render side would block for
                   // good.
@@ -539,8 +537,7 @@ namespace fenvoTo
                      if ((iDelta).LengthSquared() < m_MGNestAheadRad)
                      {
                         m_MGNestAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("mgnestahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("mgnestahead");
                         vCue.Play();
                      }
                   }
@@ -550,21 +547,19 @@ namespace fenvoTo
                      if ((iDelta).LengthSquared() < m_MineFieldAheadRad)
                      {
                         m_MineFieldAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("landminesahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("landminesahead");
                         vCue.Play();
                      }
                   }
                   if (m_AmmoDumpAheadPlayed==false && Huey.m_AttachedToHuey==false)
                   {
-                     Vector3 iDelta=input.fps.GetEyePos();
+                     Vector3 iPos=input.fps.GetEyePos();
                      // The ammo dump callout uses a quadrant test, firing when the player passes
                      // the point in both X and Z, rather than a radius.
-                     if (iDelta.X>m_AmmoDumpAheadPos.X && iDelta.Z>m_AmmoDumpAheadPos.Z)
+                     if (iPos.X>m_AmmoDumpAheadPos.X && iPos.Z>m_AmmoDumpAheadPos.Z)
                      {
                         m_AmmoDumpAheadPlayed=true;
-                        SoundBank vBank=m_AmbientSoundBank;
-                        Cue vCue=vBank.GetCue("ammodumpahead");
+                        Cue vCue=m_AmbientSoundBank.GetCue("ammodumpahead");
                         vCue.Play();
                      }
                   }
@@ -870,9 +865,9 @@ namespace fenvoTo
                   {
                      // The first sighted aim with aim assist, outside the intro route, raises that
                      // tutorial, which freezes the game on the next frame.
-                     if (input.input.m_AimAssist && m_AimAssistTutorial==0 && render.helicopter.m_CurrentRoute!=render.helicopter.m_Route0)
+                     if (input.input.m_AimAssist && m_AimAssistTutorial==TUTORIAL_READY && render.helicopter.m_CurrentRoute!=render.helicopter.m_Route0)
                      {
-                        m_AimAssistTutorial=1;
+                        m_AimAssistTutorial=TUTORIAL_DRAW;
                      }
                      float iSightFov=(float)Math.PI/7.5f;
                      m_FOV=math.math.fltLerp(m_FOV, iSightFov, 0.25f);
@@ -1050,7 +1045,7 @@ namespace fenvoTo
                m_DataQueue[m_DataQueueUpdate].terrainUpdate=false;
                m_DataQueue[m_DataQueueUpdate].treeUpdate=false;
                // Marking status 2 hands the slot to the render side.
-               m_DataQueue[m_DataQueueUpdate].status=2;
+               m_DataQueue[m_DataQueueUpdate].status=DATA_QUEUE_UPDATING;
                m_UpdateMutex.ReleaseMutex();
 
                // Yields the core between frames; the next frame then waits at the queue check

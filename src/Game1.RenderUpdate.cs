@@ -31,11 +31,9 @@ namespace fenvoTo
         {
             GameTime gameTime = GetGameTime();
 
-            float localTime = m_secoundsCount;
-
             // Per-second statistics. TotalGameTime.Seconds only runs from 0 to 59, so this test
             // fires once whenever the whole-second value changes, not on a total elapsed count.
-            if (localTime != gameTime.TotalGameTime.Seconds)
+            if (m_secoundsCount != gameTime.TotalGameTime.Seconds)
             {
                 m_secoundsCount = gameTime.TotalGameTime.Seconds;
 
@@ -69,7 +67,7 @@ namespace fenvoTo
 
                 // Status 1 marks a slot the update thread has completely filled. The mutex has to
                 // be released before the early return, or the update thread would block forever.
-                if (m_DataQueue[currentDataQueue].status != 1)
+                if (m_DataQueue[currentDataQueue].status != DATA_QUEUE_FULL)
                 {
                     m_numRenderMissCount++;
                     m_UpdateMutex.ReleaseMutex();
@@ -93,7 +91,7 @@ namespace fenvoTo
                 Matrix lightProj0 = m_DataQueue[currentDataQueue].lightProj0;
                 Matrix lightProj1 = m_DataQueue[currentDataQueue].lightProj1;
                 Matrix mapMatrix = m_DataQueue[currentDataQueue].mapMatrix;
-                Matrix erkerMatrix = m_DataQueue[currentDataQueue].markerMatrix;
+                Matrix markerMatrix = m_DataQueue[currentDataQueue].markerMatrix;
                 Plane nearPlane = m_DataQueue[currentDataQueue].nearPlane;
                 float globalTime = m_DataQueue[currentDataQueue].gameTime;
 
@@ -392,7 +390,7 @@ namespace fenvoTo
 
             // Damage blend grows with health: health 40 gives 0.7, and health of about 57 or more
             // is capped at 1. It has no lower clamp.
-            float DamageBlend = 0.0175f * (float)fps.GetHealth();
+            float DamageBlend = 0.0175f * fps.GetHealth();
             if (DamageBlend > 1.0f)
                 DamageBlend = 1.0f;
 
@@ -531,8 +529,8 @@ namespace fenvoTo
                             pass.End();
                         }
 
-                        if (m_HitTutorial == 0)
-                            m_HitTutorial = 1;
+                        if (m_HitTutorial == TUTORIAL_READY)
+                            m_HitTutorial = TUTORIAL_DRAW;
                     }
                 }
 
@@ -570,8 +568,8 @@ namespace fenvoTo
                             pass.End();
                         }
 
-                        if (m_GrenadeTutorial == 0)
-                            m_GrenadeTutorial = 1;
+                        if (m_GrenadeTutorial == TUTORIAL_READY)
+                            m_GrenadeTutorial = TUTORIAL_DRAW;
                     }
                 }
 
@@ -628,7 +626,7 @@ namespace fenvoTo
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
                     if (index == 1)
-                        effectParams.m_matWorld.SetValue(erkerMatrix);
+                        effectParams.m_matWorld.SetValue(markerMatrix);
 
                     pass.Begin();
                     graphics.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
@@ -648,13 +646,13 @@ namespace fenvoTo
 
              // Clearing the status lets the update thread refill this slot. If it were not
              // cleared, the slot would stay marked ready and be drawn again.
-             m_DataQueue[currentDataQueue].status = 0;
+             m_DataQueue[currentDataQueue].status = DATA_QUEUE_EMPTY;
 
              m_UpdateMutex.WaitOne();
              // The render cursor moves around three slots under the mutex. This keeps its reads
              // and writes in step with the update thread's.
              m_DataQueueRender++;
-             if (m_DataQueueRender >= 3)
+             if (m_DataQueueRender >= MAX_DATA_QUEUE)
                  m_DataQueueRender = 0;
              m_UpdateMutex.ReleaseMutex();
 

@@ -287,16 +287,16 @@ namespace fenvoTo
 		public static Mutex m_RenderRequestMutex = new Mutex();
 		public static bool m_RenderPresentedRequest = false;
 		public static bool m_RenderPresented = false;
-		public static string[] m_ButtonMessage = new string[3];
+		public static string[] m_ButtonMessage = new string[MAX_DATA_QUEUE];
 		public static string m_AchevmentMessage = "";
 		public static float m_AchevmentMessTimer = 0.0f;
-		public static int m_HitTutorial = 0;
-		public static int m_GrenadeTutorial = 0;
-		public static int m_KillTutorial = 0;
-		public static int m_RPGTutorial = 0;
-		public static int m_PilotTutorial = 0;
-		public static int m_GetRPGTutorial = 0;
-		public static int m_AimAssistTutorial = 0;
+		public static int m_HitTutorial = TUTORIAL_READY;
+		public static int m_GrenadeTutorial = TUTORIAL_READY;
+		public static int m_KillTutorial = TUTORIAL_READY;
+		public static int m_RPGTutorial = TUTORIAL_READY;
+		public static int m_PilotTutorial = TUTORIAL_READY;
+		public static int m_GetRPGTutorial = TUTORIAL_READY;
+		public static int m_AimAssistTutorial = TUTORIAL_READY;
 
 		static float[] tmpScale = new float[8];
 		static Color[] tmpColor = new Color[8];
@@ -455,7 +455,7 @@ namespace fenvoTo
 
 			// Counts the rows actually drawn so that hidden entries leave no gaps; it is separate
 			// from the option index.
-			int yolk = 0;
+			int row = 0;
 			Vector2 OrginY = Vector2.Zero;
 			for( int i2 = 0; i2 < m_Menus[m_MenuDepth].numberOptions; i2++ )
 			{
@@ -468,8 +468,8 @@ namespace fenvoTo
 						scale = 0.75f;
 						color = Color.Gray;
 						ScreenPos1 = FontPos;
-						ScreenPos1.Y += yolk * 28;
-						yolk++;
+						ScreenPos1.Y += row * 28;
+						row++;
 
 						if( i2 == m_Menu0Selected )
 						{
