@@ -185,8 +185,8 @@ namespace fenvoTo.engine.physics
 
             // Signed fraction from the sample toward pos, taken as inx minus rel, so it is zero or
             // negative for positive coordinates.
-            float relXx = (float)(inx - relX);
-            float relYy = (float)(iny - relY);
+            float relXx = inx - relX;
+            float relYy = iny - relY;
 
             // Picks the neighbour sample on the side the point lies toward, used for both the
             // normal and the interpolation.
