@@ -92,7 +92,7 @@ namespace fenvoTo.engine.render
             int gridZ = (int) (eyePos.Z / 512f);
             gridX *= 0x200;
             gridZ *= 0x200;
-            this.m_RendeQueue[index].gridOffset = new Microsoft.Xna.Framework.Vector3((float) gridX, 0f, (float) gridZ);
+            this.m_RendeQueue[index].gridOffset = new Microsoft.Xna.Framework.Vector3(gridX, 0f, gridZ);
             float offsetX = this.m_RendeQueue[index].gridOffset.X;
             float offsetZ = this.m_RendeQueue[index].gridOffset.Z;
             for (int i = 0; i < 4; i++)
@@ -767,7 +767,7 @@ namespace fenvoTo.engine.render
                     {
                         gentle = 1f;
                     }
-                    else if (Math.Abs((float) normal.Z) < Math.Abs((float) normal.X))
+                    else if (Math.Abs(normal.Z) < Math.Abs(normal.X))
                     {
                         cliffX = 1f;
                     }
