@@ -115,10 +115,9 @@ namespace fenvoTo.engine.render
                     }
                 }
             }
-            TerrianRenderQueue[] queue = this.m_RendeQueue;
             // This runs after culling, so the boxes were tested at the snapped offset while Draw
             // reads the doubled value. For example, a snapped offset of 1024 is stored as 2048.
-            queue[index].gridOffset = queue[index].gridOffset * 2f;
+            this.m_RendeQueue[index].gridOffset = this.m_RendeQueue[index].gridOffset * 2f;
             eyePos.Y = 0f;
             Game1.m_UpdateMutex.WaitOne();
             // The flag is set under the mutex so the next Update on this slot returns early.
@@ -261,12 +260,11 @@ namespace fenvoTo.engine.render
             // -16..16 (32 columns) and Z -16..16 (33 rows), giving 32 * (66 + 2) = 2176 = 0x880
             // vertices and 2174 = 0x87e triangles.
             VERT_TERRIAN[] verts = new VERT_TERRIAN[numPrimitives];
-            Vector3[] lod0Array = new Vector3[4];
-            lod0Array[0] = new Vector3(-1024f, 0f, -1024f);
-            lod0Array[1] = new Vector3(1024f, 0f, -1024f);
-            lod0Array[2] = new Vector3(-1024f, 0f, 1024f);
-            lod0Array[3] = new Vector3(1024f, 0f, 1024f);
-            Vector3[] lod0Offsets = lod0Array;
+            Vector3[] lod0Offsets = new Vector3[4];
+            lod0Offsets[0] = new Vector3(-1024f, 0f, -1024f);
+            lod0Offsets[1] = new Vector3(1024f, 0f, -1024f);
+            lod0Offsets[2] = new Vector3(-1024f, 0f, 1024f);
+            lod0Offsets[3] = new Vector3(1024f, 0f, 1024f);
             this.m_TerrianLOD[0].m_NumGrid = 4;
             this.m_TerrianLOD[0].m_Grid = new TerrianGrid[4];
             for (int j = 0; j < 4; j++)
@@ -295,16 +293,15 @@ namespace fenvoTo.engine.render
                 this.m_TerrianLOD[0].m_Grid[j].m_AABB.Set(verts, verts.Length, 0.5f);
                 this.m_TerrianLOD[0].m_Grid[j].m_AABB.ResetMinMaxY(-1000f, 4000f);
             }
-            Vector3[] lod1Array = new Vector3[8];
-            lod1Array[0] = new Vector3(-4096f, 0f, -4096f);
-            lod1Array[1] = new Vector3(0f, 0f, -4096f);
-            lod1Array[2] = new Vector3(4096f, 0f, -4096f);
-            lod1Array[3] = new Vector3(-4096f, 0f, 0f);
-            lod1Array[4] = new Vector3(4096f, 0f, 0f);
-            lod1Array[5] = new Vector3(-4096f, 0f, 4096f);
-            lod1Array[6] = new Vector3(0f, 0f, 4096f);
-            lod1Array[7] = new Vector3(4096f, 0f, 4096f);
-            Vector3[] lod1Offsets = lod1Array;
+            Vector3[] lod1Offsets = new Vector3[8];
+            lod1Offsets[0] = new Vector3(-4096f, 0f, -4096f);
+            lod1Offsets[1] = new Vector3(0f, 0f, -4096f);
+            lod1Offsets[2] = new Vector3(4096f, 0f, -4096f);
+            lod1Offsets[3] = new Vector3(-4096f, 0f, 0f);
+            lod1Offsets[4] = new Vector3(4096f, 0f, 0f);
+            lod1Offsets[5] = new Vector3(-4096f, 0f, 4096f);
+            lod1Offsets[6] = new Vector3(0f, 0f, 4096f);
+            lod1Offsets[7] = new Vector3(4096f, 0f, 4096f);
             this.m_TerrianLOD[1].m_NumGrid = 8;
             this.m_TerrianLOD[1].m_Grid = new TerrianGrid[8];
             for (int k = 0; k < 8; k++)
@@ -360,16 +357,15 @@ namespace fenvoTo.engine.render
             // Ring 2 spans X and Z -32..32: 64 columns of 65 rows, giving 64 * 132 = 8448 = 0x2100
             // vertices and 0x20fe triangles.
             verts = new VERT_TERRIAN[0x2100];
-            Vector3[] lod2Array = new Vector3[8];
-            lod2Array[0] = new Vector3(-13824f, 0f, -13824f);
-            lod2Array[1] = new Vector3(0f, 0f, -13824f);
-            lod2Array[2] = new Vector3(13824f, 0f, -13824f);
-            lod2Array[3] = new Vector3(-13824f, 0f, 0f);
-            lod2Array[4] = new Vector3(13824f, 0f, 0f);
-            lod2Array[5] = new Vector3(-13824f, 0f, 13824f);
-            lod2Array[6] = new Vector3(0f, 0f, 13824f);
-            lod2Array[7] = new Vector3(13824f, 0f, 13824f);
-            Vector3[] lod2Offsets = lod2Array;
+            Vector3[] lod2Offsets = new Vector3[8];
+            lod2Offsets[0] = new Vector3(-13824f, 0f, -13824f);
+            lod2Offsets[1] = new Vector3(0f, 0f, -13824f);
+            lod2Offsets[2] = new Vector3(13824f, 0f, -13824f);
+            lod2Offsets[3] = new Vector3(-13824f, 0f, 0f);
+            lod2Offsets[4] = new Vector3(13824f, 0f, 0f);
+            lod2Offsets[5] = new Vector3(-13824f, 0f, 13824f);
+            lod2Offsets[6] = new Vector3(0f, 0f, 13824f);
+            lod2Offsets[7] = new Vector3(13824f, 0f, 13824f);
             this.m_TerrianLOD[2].m_NumGrid = 8;
             this.m_TerrianLOD[2].m_Grid = new TerrianGrid[8];
             for (int m = 0; m < 8; m++)
@@ -401,16 +397,15 @@ namespace fenvoTo.engine.render
             // Ring 3 spans X and Z -24..24: 48 columns of 49 rows, giving 48 * 100 = 4800 = 0x12c0
             // vertices and 0x12be triangles.
             verts = new VERT_TERRIAN[0x12c0];
-            Vector3[] lod3Array = new Vector3[8];
-            lod3Array[0] = new Vector3(-45568f, 0f, -45568f);
-            lod3Array[1] = new Vector3(0f, 0f, -45568f);
-            lod3Array[2] = new Vector3(45568f, 0f, -45568f);
-            lod3Array[3] = new Vector3(-45568f, 0f, 0f);
-            lod3Array[4] = new Vector3(45568f, 0f, 0f);
-            lod3Array[5] = new Vector3(-45568f, 0f, 45568f);
-            lod3Array[6] = new Vector3(0f, 0f, 45568f);
-            lod3Array[7] = new Vector3(45568f, 0f, 45568f);
-            Vector3[] lod3Offsets = lod3Array;
+            Vector3[] lod3Offsets = new Vector3[8];
+            lod3Offsets[0] = new Vector3(-45568f, 0f, -45568f);
+            lod3Offsets[1] = new Vector3(0f, 0f, -45568f);
+            lod3Offsets[2] = new Vector3(45568f, 0f, -45568f);
+            lod3Offsets[3] = new Vector3(-45568f, 0f, 0f);
+            lod3Offsets[4] = new Vector3(45568f, 0f, 0f);
+            lod3Offsets[5] = new Vector3(-45568f, 0f, 45568f);
+            lod3Offsets[6] = new Vector3(0f, 0f, 45568f);
+            lod3Offsets[7] = new Vector3(45568f, 0f, 45568f);
             this.m_TerrianLOD[3].m_NumGrid = 8;
             this.m_TerrianLOD[3].m_Grid = new TerrianGrid[8];
             for (int n = 0; n < 8; n++)
