@@ -695,9 +695,9 @@ namespace fenvoTo.engine.render
                     // Rescales the stored 0..1 value to world height. 0 becomes -200, 0.05 becomes
                     // 0 and 1 becomes 3800. This is the same scale the water and shore thresholds
                     // below are tested against.
-                    leftHeight = (buffer[leftIndex] * 4000f) - 200f;
-                    upHeight = (buffer[upIndex] * 4000f) - 200f;
-                    height = (buffer[centerIndex] * 4000f) - 200f;
+                    leftHeight = (buffer[leftIndex] * physics.heightmap.HEIGHT_SCALE) - physics.heightmap.SEA_LEVEL;
+                    upHeight = (buffer[upIndex] * physics.heightmap.HEIGHT_SCALE) - physics.heightmap.SEA_LEVEL;
+                    height = (buffer[centerIndex] * physics.heightmap.HEIGHT_SCALE) - physics.heightmap.SEA_LEVEL;
                     left = new Vector3(-scale, leftHeight, 0f);
                     up = new Vector3(0f, upHeight, -scale);
                     center = new Vector3(0f, height, 0f);
