@@ -67,7 +67,7 @@ namespace fenvoTo.engine.render
         /// <summary>
         /// Three entries, the same count as DW_MAX_DATA_QUEUE.
         /// </summary>
-        public bool[] m_Render = new bool[3];
+        public bool[] m_Render = new bool[TC.DW_MAX_DATA_QUEUE];
 
         public Vector3 m_Direction = new Vector3();
 
