@@ -128,7 +128,7 @@ namespace fenvoTo.engine.render
                     diff.Z -= vecWorldPos.Z;
                     // Only tiles within about 33941 units (24000·√2) of the eye are drawn. The eye
                     // height also counts toward this distance, so a high camera draws fewer tiles.
-                    if (diff.LengthSquared() < (24000f * 24000f) * 2)
+                    if (diff.LengthSquared() < (WATER_QUAD_SIZE * WATER_QUAD_SIZE) * 2)
                     {
                         efp.m_vecWorldPos.SetValue(vecWorldPos);
                         Game1.GetEffect().Begin();
