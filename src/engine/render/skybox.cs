@@ -43,7 +43,7 @@ namespace fenvoTo.engine.render {
             new Vector3(0f, -1f, 0f)
         };
 
-        private static Color colors = new Color((byte)255, (byte)255, (byte)255, (byte)255);
+        private static Color colors = new Color(255, 255, 255, 255);
 
         /// <summary>
         /// Corner order is top-left, top-right, bottom-left, bottom-right, so a quad is drawn as a
