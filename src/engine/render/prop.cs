@@ -61,7 +61,7 @@ namespace fenvoTo.engine.render
 		/// Holds one transform per queue slot, indexed by rqIndex, so update and render can read
 		/// different slots.
 		/// </summary>
-		public Matrix[] m_PropTransform = new Matrix[3];
+		public Matrix[] m_PropTransform = new Matrix[Game1.MAX_DATA_QUEUE];
 		private Texture2D m_PropTexture;
 		private Texture2D m_PropNormalMap;
 		private Texture2D m_PropPhysicsTexture;
@@ -253,7 +253,7 @@ namespace fenvoTo.engine.render
 			}
 
 			// Every slot stays identity until a caller writes it.
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
 			{
 				m_PropTransform[i] = Matrix.Identity;
 			}
