@@ -69,7 +69,7 @@ namespace fenvoTo.engine.render
 		private bool m_HavePartTexture;
 		private Texture2D m_PartTexture;
 
-		private bool[] m_IsPhysics;
+		private bool[] m_IsDrawn;
 
 		private ArrayList m_PropPhysics;
 
@@ -137,16 +137,16 @@ namespace fenvoTo.engine.render
 
 			m_PropPhysics = new ArrayList();
 
-			m_IsPhysics = new bool[m_PropModel.Meshes.Count];
+			m_IsDrawn = new bool[m_PropModel.Meshes.Count];
 
 			int meshIndex = 0;
 			foreach (ModelMesh mesh in m_PropModel.Meshes)
 			{
 				// True means the mesh is drawn. Named collision meshes clear it below.
-				m_IsPhysics[meshIndex] = true;
+				m_IsDrawn[meshIndex] = true;
 				if ((mesh.Name == "wood") || (mesh.Name == "metal") || (mesh.Name == "rock") || (mesh.Name == "brick") || (mesh.Name == "physics"))
 				{
-					m_IsPhysics[meshIndex] = false;
+					m_IsDrawn[meshIndex] = false;
 
 					PhysicsElement tmpPhysElem = new PhysicsElement();
 					tmpPhysElem.flags = FLAG_CLEAR;
@@ -305,7 +305,7 @@ namespace fenvoTo.engine.render
 				int meshIndex = 0;
 				foreach (ModelMesh mesh in m_PropModel.Meshes)
 				{
-					if (m_IsPhysics[meshIndex++] == true)
+					if (m_IsDrawn[meshIndex++] == true)
 					{
 						foreach (Effect currentEffect in mesh.Effects)
 						{
