@@ -403,7 +403,7 @@ namespace fenvoTo.engine.render
 		}
 
 		private static Matrix tmpMatNorm = Matrix.Identity;
-		private static MeshTriangles tmpPhysElem = new MeshTriangles();
+		private static MeshTriangles tmpTriangle = new MeshTriangles();
 
 		/// <summary>
 		/// numHit is not reset here, so hits add to the caller's count. Because the early exit
@@ -434,15 +434,15 @@ namespace fenvoTo.engine.render
 						{
 							bool mask = false;
 
-							tmpPhysElem.p0 = Vector3.Transform(physElem.meshTris[i].p0, matTmp);
-							tmpPhysElem.p1 = Vector3.Transform(physElem.meshTris[i].p1, matTmp);
-							tmpPhysElem.p2 = Vector3.Transform(physElem.meshTris[i].p2, matTmp);
-							tmpPhysElem.n = Vector3.Transform(physElem.meshTris[i].n, tmpMatNorm);
+							tmpTriangle.p0 = Vector3.Transform(physElem.meshTris[i].p0, matTmp);
+							tmpTriangle.p1 = Vector3.Transform(physElem.meshTris[i].p1, matTmp);
+							tmpTriangle.p2 = Vector3.Transform(physElem.meshTris[i].p2, matTmp);
+							tmpTriangle.n = Vector3.Transform(physElem.meshTris[i].n, tmpMatNorm);
 
-							Vector3.Dot(ref tmpPhysElem.n, ref tmpPhysElem.p0, out tmpPhysElem.offset);
-							tmpPhysElem.offset = -tmpPhysElem.offset;
-							Vector3.Dot(ref tmpPhysElem.n, ref sphere.Center, out hitDist);
-							hitDist += tmpPhysElem.offset;
+							Vector3.Dot(ref tmpTriangle.n, ref tmpTriangle.p0, out tmpTriangle.offset);
+							tmpTriangle.offset = -tmpTriangle.offset;
+							Vector3.Dot(ref tmpTriangle.n, ref sphere.Center, out hitDist);
+							hitDist += tmpTriangle.offset;
 
 							// Only triangles whose front side holds the sphere center, closer than
 							// the radius, count as contacts.
@@ -451,19 +451,19 @@ namespace fenvoTo.engine.render
 								Vector3 vClosest, f0, f1, f2, edge;
 
 								// This projects the sphere center onto the triangle's plane.
-								vClosest = sphere.Center - tmpPhysElem.n * hitDist;
+								vClosest = sphere.Center - tmpTriangle.n * hitDist;
 								mask = true;
 
 								float d0 = 0.0f, d1 = 0.0f, d2 = 0.0f;
 								Vector3 cross;
 
 								//Calculate Edge 1
-								edge = tmpPhysElem.p1 - tmpPhysElem.p0;
+								edge = tmpTriangle.p1 - tmpTriangle.p0;
 								// The projected point must lie on the inner side of every edge. A
 								// negative dot product against the edge's outward cross rejects
 								// it.
-								f0 = vClosest - (tmpPhysElem.p0 + (edge * 0.5f));
-								Vector3.Cross(ref edge, ref tmpPhysElem.n, out cross);
+								f0 = vClosest - (tmpTriangle.p0 + (edge * 0.5f));
+								Vector3.Cross(ref edge, ref tmpTriangle.n, out cross);
 
 								Vector3.Dot(ref f0, ref cross, out d0);
 
@@ -473,9 +473,9 @@ namespace fenvoTo.engine.render
 								}
 
 								//Calculate Edge 2
-								edge = tmpPhysElem.p2 - tmpPhysElem.p1;
-								f1 = vClosest - (tmpPhysElem.p1 + (edge * 0.5f));
-								Vector3.Cross(ref edge, ref tmpPhysElem.n, out cross);
+								edge = tmpTriangle.p2 - tmpTriangle.p1;
+								f1 = vClosest - (tmpTriangle.p1 + (edge * 0.5f));
+								Vector3.Cross(ref edge, ref tmpTriangle.n, out cross);
 
 								Vector3.Dot(ref f1, ref cross, out d1);
 
@@ -485,9 +485,9 @@ namespace fenvoTo.engine.render
 								}
 
 								//Calculate Edge 3
-								edge = tmpPhysElem.p0 - tmpPhysElem.p2;
-								f2 = vClosest - (tmpPhysElem.p2 + (edge * 0.5f));
-								Vector3.Cross(ref edge, ref tmpPhysElem.n, out cross);
+								edge = tmpTriangle.p0 - tmpTriangle.p2;
+								f2 = vClosest - (tmpTriangle.p2 + (edge * 0.5f));
+								Vector3.Cross(ref edge, ref tmpTriangle.n, out cross);
 
 								Vector3.Dot(ref f2, ref cross, out d2);
 
@@ -500,7 +500,7 @@ namespace fenvoTo.engine.render
 								{
 									//Save Data
 									lineParam[numHit] = sphere.Radius - hitDist;
-									normal[numHit] = tmpPhysElem.n;
+									normal[numHit] = tmpTriangle.n;
 									numHit++;
 									if (numHit > maxTest)
 									{
