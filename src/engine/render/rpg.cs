@@ -17,7 +17,7 @@ namespace fenvoTo.engine.render
         /// and is never restored by Reset.
         /// </summary>
         public static int m_RPGHeliExplode = 4;
-        public static RPGStruct[] m_Grenades = new RPGStruct[8];
+        public static RPGStruct[] m_Grenades = new RPGStruct[NUM_GRENADES];
         private static bool m_SoundInit = false;
         /// <summary>
         /// One listener and one emitter are shared by every sound here; each caller sets them just
