@@ -210,7 +210,7 @@ namespace fenvoTo.engine.render
         public static void Update(float gameTime, int rqIndex)
         {
             Vector3 myPos = fenvoTo.engine.input.fps.GetEyePosAdjust();
-            Vector3 myDir = Game1.m_DataQueue[rqIndex].lookAt;
+            Vector3 lookAt = Game1.m_DataQueue[rqIndex].lookAt;
             float yp = Game1.FPS.GetYaw();
             float pp = Game1.FPS.GetPitch();
 
@@ -219,8 +219,8 @@ namespace fenvoTo.engine.render
             float frameTime = Game1.m_GameTime * 1.5e-3f;
             // The look-at point minus eye position gives a unit facing vector that orients the
             // audio listener.
-            Vector3 eyePos = myDir - myPos;
-            eyePos.Normalize();
+            Vector3 viewDir = lookAt - myPos;
+            viewDir.Normalize();
 
             // Hit records are cleared every frame.
             for (int i = 0; i < 4; i++)
@@ -280,8 +280,8 @@ namespace fenvoTo.engine.render
                                 len = t;
                             }
 
-                            int mine = 0;
-                            if (engine.level.mgnest.IntersectRay(ref grenadePosLast, ref dir, ref t, ref mine))
+                            int nest = 0;
+                            if (engine.level.mgnest.IntersectRay(ref grenadePosLast, ref dir, ref t, ref nest))
                             {
                                 if (t < len)
                                 {
@@ -289,7 +289,7 @@ namespace fenvoTo.engine.render
                                     len = t;
                                     // The gun nest is blown at the moment of the hit, even if a
                                     // later test finds a closer hit.
-                                    engine.level.mgnest.Blow(mine, grenadePosLast, dir);
+                                    engine.level.mgnest.Blow(nest, grenadePosLast, dir);
                                 }
                             }
 
@@ -349,7 +349,7 @@ namespace fenvoTo.engine.render
                                 m_Grenades[i].rpgFly = m_SoundBank.GetCue("rpgfly");
                             }
 
-                            Explode(m_Grenades[i].pos, myPos, eyePos);
+                            Explode(m_Grenades[i].pos, myPos, viewDir);
 
                             //VIBRATION
                             Vector3 dif = m_Grenades[i].pos - myPos;
@@ -456,7 +456,7 @@ namespace fenvoTo.engine.render
                         //SOUND FX
                         if (m_Grenades[i].timer > 0)
                         {
-                            m_AL.Forward = eyePos;
+                            m_AL.Forward = viewDir;
                             m_AL.Position = Vector3.Zero;
                             m_AL.Up = Vector3.UnitY;
 
