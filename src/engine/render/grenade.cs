@@ -222,12 +222,12 @@ namespace fenvoTo.engine.render
 					        fenvoTo.engine.input.input.SetControllerVibration( d, 0.7f, 0.0f );
 					
 					
-					        int ii = 0;
+					        int closestMine = 0;
 					        // Chains the nearest landmine when it lies within 600 units, compared
 					        // squared.
-					        float df = fenvoTo.engine.level.landmines.DistanceSqr ( ref m_Grenades[i].pos, ref ii );
+					        float df = fenvoTo.engine.level.landmines.DistanceSqr ( ref m_Grenades[i].pos, ref closestMine );
 					        if ( df < 600 * 600 )
-						        fenvoTo.engine.level.landmines.Blow ( ii, m_Grenades[i].pos, viewDir );
+						        fenvoTo.engine.level.landmines.Blow ( closestMine, m_Grenades[i].pos, viewDir );
 					
 					        // Only player grenades hit Farmers. m_IsFPSCall is raised just for
 					        // this call.
