@@ -101,7 +101,7 @@ namespace fenvoTo.engine.render
         Texture2D m_HeliTexture;
         Texture2D m_HeliNormalMap;
 
-        Matrix[] m_HeliTransform = new Matrix[3];
+        Matrix[] m_HeliTransform = new Matrix[Game1.MAX_DATA_QUEUE];
 
         static prop m_HeliModelCrash;
 
@@ -109,8 +109,8 @@ namespace fenvoTo.engine.render
         public static float m_TRotor = 0.0f;
         public static float m_BRotor = 0.0f;
         public static Vector3 m_BRotorTrans = Vector3.Zero;
-        Matrix[] m_HeliTRotor = new Matrix[3];
-        Matrix[] m_HeliBRotor = new Matrix[3];
+        Matrix[] m_HeliTRotor = new Matrix[Game1.MAX_DATA_QUEUE];
+        Matrix[] m_HeliBRotor = new Matrix[Game1.MAX_DATA_QUEUE];
     #endregion //Rotors
 
         #region NewM60
@@ -273,7 +273,7 @@ namespace fenvoTo.engine.render
                     part.Effect = Game1.GetEffect();
                 }
             }
-            for (int x = 0; x < 3; x++)
+            for (int x = 0; x < Game1.MAX_DATA_QUEUE; x++)
             {
                 m_HeliTransform[x] = Matrix.Identity;
             }
@@ -299,7 +299,7 @@ namespace fenvoTo.engine.render
         /// </summary>
         public void Reset()
         {
-            for (int x = 0; x < 3; x++)
+            for (int x = 0; x < Game1.MAX_DATA_QUEUE; x++)
             {
                 m_HeliTransform[x] = Matrix.Identity;
             }
