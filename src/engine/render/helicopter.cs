@@ -727,26 +727,26 @@ namespace fenvoTo.engine.render
                 }
             }
             #endregion //2 Extraction
-            // "up" is really the flattened heading. It is Forward in the matrix built below.
-            Vector3 up = m_HeliDir;
+            // The flattened heading. It is Forward in the matrix built below.
+            Vector3 heading = m_HeliDir;
             float rollValue;
-            up.Y = 0.0f;
-            up.Normalize();
+            heading.Y = 0.0f;
+            heading.Normalize();
             Vector3 rollValueVec = Vector3.Cross(m_HeliDirLast, Vector3.Up);
             // Roll comes from how much the new flattened heading turns sideways from last frame's
             // direction. The turn is scaled by -64, or by a gentler -24 while falling.
-            rollValue = Vector3.Dot(rollValueVec, up) * -64.0f;
+            rollValue = Vector3.Dot(rollValueVec, heading) * -64.0f;
             if ((m_CurrentRoute == m_Route1) && (m_ShootDown))
             {
-                rollValue = Vector3.Dot(rollValueVec, up) * -24.0f;
+                rollValue = Vector3.Dot(rollValueVec, heading) * -24.0f;
             }
             m_HeliRoll = math.math.fltLerp(m_HeliRoll, rollValue, gameTime * 0.000125f);
             Matrix rotmat = Matrix.CreateFromAxisAngle(m_HeliDir, m_HeliRoll);
             m_HeliUp = Vector3.Transform(Vector3.UnitY, rotmat);
             m_HeliTransform[rqIndex] = Matrix.Identity;
-            m_HeliTransform[rqIndex].Forward = up;
+            m_HeliTransform[rqIndex].Forward = heading;
             m_HeliTransform[rqIndex].Up = m_HeliUp;
-            m_HeliTransform[rqIndex].Right = Vector3.Cross(up, m_HeliUp);
+            m_HeliTransform[rqIndex].Right = Vector3.Cross(heading, m_HeliUp);
             m_HeliTransform[rqIndex].Right *= 1.0f / m_HeliTransform[rqIndex].Right.Length();
             m_HeliRight = m_HeliTransform[rqIndex].Right;
             // The scale is applied after the axes are set and before the translation. It also
@@ -769,9 +769,9 @@ namespace fenvoTo.engine.render
 
             if (cameraIsFollowing)
             {
-                m_HeliYaw = (float)math.math.AngleBetweenVectors(up, m_HeliUTargetYaw);
+                m_HeliYaw = (float)math.math.AngleBetweenVectors(heading, m_HeliUTargetYaw);
                 // AngleBetweenVectors has no sign, so the sign comes from the heading's X.
-                if (up.X < 0)
+                if (heading.X < 0)
                 {
                     m_HeliYaw *= -1.0f;
                 }
