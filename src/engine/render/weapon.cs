@@ -30,7 +30,7 @@ namespace fenvoTo.engine.render
 
         private Texture2D m_WeaponTexture;
         private static Texture2D m_ArmsTexture;
-        private Matrix[] m_WeaponTransform = new Matrix[3];
+        private Matrix[] m_WeaponTransform = new Matrix[Game1.MAX_DATA_QUEUE];
         private static prop m_DualM60;
 
         private static Random m_Random = new Random(7);
@@ -161,7 +161,7 @@ namespace fenvoTo.engine.render
 
         public void SetWeaponTransform(Matrix[] mat)
         {
-            for(int i = 0; i < 3; i++)
+            for(int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 m_WeaponTransform[i] = mat[i];
             }
@@ -339,7 +339,7 @@ namespace fenvoTo.engine.render
                 m_WeaponModel.CopyAbsoluteBoneTransformsTo(m_WeaponTransforms);
             }
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 m_WeaponTransform[i] = Matrix.Identity;
             }
