@@ -368,7 +368,7 @@ namespace fenvoTo.engine.render
             // Per-frame step derived from the queued frame time; every lerp factor, timer and sway
             // phase below scales from it, so all animation speeds change together if this scale
             // changes.
-            float delta = (float)(Game1.m_DataQueue[rqIndex].gameTime) * 0.025f;
+            float delta = Game1.m_DataQueue[rqIndex].gameTime * 0.025f;
 
             // Cleared every frame so the flag only means a shot left the barrel during this
             // update; ammo, sound and vibration at the end of this method key off it.
