@@ -65,9 +65,9 @@ namespace fenvoTo.engine.render
 
             public VertexBuffer lodVertBuff;
 
-            public int[] numInstances = new int[3];
-            public VertexBuffer[] positionVertBuff = new VertexBuffer[3];
-            public Vector3[][] positionConstBuff = new Vector3[3][];
+            public int[] numInstances = new int[Game1.MAX_DATA_QUEUE];
+            public VertexBuffer[] positionVertBuff = new VertexBuffer[Game1.MAX_DATA_QUEUE];
+            public Vector3[][] positionConstBuff = new Vector3[Game1.MAX_DATA_QUEUE][];
 
             public Matrix[] treeTransforms;
 
@@ -131,14 +131,14 @@ namespace fenvoTo.engine.render
 
         static Random m_Rand;
 
-        static private int[] m_NumInstances = new int[3];
-        static private Vector3[][] m_InstanceScratchBuff = new Vector3[3][];
-        static private VertexBuffer[] m_PositionVertBuff = new VertexBuffer[3];
+        static private int[] m_NumInstances = new int[Game1.MAX_DATA_QUEUE];
+        static private Vector3[][] m_InstanceScratchBuff = new Vector3[Game1.MAX_DATA_QUEUE][];
+        static private VertexBuffer[] m_PositionVertBuff = new VertexBuffer[Game1.MAX_DATA_QUEUE];
 
-        static private int[] m_NumTreeInRenderQueue = new int[3];
-        static private TreeRenderQueueStruct[][] m_RenderQueue = new TreeRenderQueueStruct[3][];
-        static private int[] m_NumGridInRenderQueue = new int[3];
-        static private TreeGridStruct[][] m_GridRenderQueue = new TreeGridStruct[3][];
+        static private int[] m_NumTreeInRenderQueue = new int[Game1.MAX_DATA_QUEUE];
+        static private TreeRenderQueueStruct[][] m_RenderQueue = new TreeRenderQueueStruct[Game1.MAX_DATA_QUEUE][];
+        static private int[] m_NumGridInRenderQueue = new int[Game1.MAX_DATA_QUEUE];
+        static private TreeGridStruct[][] m_GridRenderQueue = new TreeGridStruct[Game1.MAX_DATA_QUEUE][];
 
         TreeRenderQueueStruct l_tmpSwap = new TreeRenderQueueStruct();
         TreeRenderQueueStruct l_bumpSwap = new TreeRenderQueueStruct();
@@ -1185,9 +1185,9 @@ namespace fenvoTo.engine.render
         /// </summary>
         public void MakeGridLodsOfTree()
         {
-            for (int z = 0; z < 32; z++)
+            for (int z = 0; z < NUM_TREE_GRIDXZ; z++)
             {
-                for (int x = 0; x < 32; x++)
+                for (int x = 0; x < NUM_TREE_GRIDXZ; x++)
                 {
                     int lx = x + z * NUM_TREE_GRIDXZ;
                     m_TreeGrid[lx].gridLODPrimCount = 0;
