@@ -682,9 +682,9 @@ namespace fenvoTo.engine.render
                         // the raised position are applied, as in Draw.
                         for (int i = 0; i < element.numPrim; i++)
                         {
-                            int i0 = (int)(element.indexBuff)[ic++];
-                            int i1 = (int)(element.indexBuff)[ic++];
-                            int i2 = (int)(element.indexBuff)[ic++];
+                            int i0 = element.indexBuff[ic++];
+                            int i1 = element.indexBuff[ic++];
+                            int i2 = element.indexBuff[ic++];
                             
                             Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, position);
                             Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, position);
@@ -732,7 +732,7 @@ namespace fenvoTo.engine.render
             numtree = 0;
             int x = (int)pos.X / m_GridSizeX;
             int z = (int)pos.Z / m_GridSizeZ;
-            int qx = (int)x + z * NUM_TREE_GRIDXZ;
+            int qx = x + z * NUM_TREE_GRIDXZ;
 
             if (qx >= 0)
             {
@@ -1200,7 +1200,7 @@ namespace fenvoTo.engine.render
                         m_TreeGrid[lx].gridLODVertBuff = new VertexBuffer(Game1.GetDevice(), num_bytes, BufferUsage.None);
                         int lvi = 0;
                         int size = m_TreeGrid[lx].treeList.Count;
-                        VERT_TREE_GRIDLOD[] vbb = new VERT_TREE_GRIDLOD[(int)m_TreeGrid[lx].gridLODPrimCount + 4];
+                        VERT_TREE_GRIDLOD[] vbb = new VERT_TREE_GRIDLOD[m_TreeGrid[lx].gridLODPrimCount + 4];
                         for (int num_trees = 0; num_trees < size; num_trees++)
                         {
                             TreeInstanceStruct ss = (TreeInstanceStruct)m_TreeGrid[lx].treeList[num_trees];
