@@ -929,8 +929,6 @@ namespace fenvoTo.engine.render
                             else if ((fps.m_UserMap[total] & 0x0000FF00) > 0)
                                 skip = false;
 
-                            Vector3 diffA = position;
-
                             Vector3 tooFar, tooLeft, tooFarB, tooRight;
                             tooFar.X = 13900;
                             tooFar.Y = 500;
@@ -940,8 +938,8 @@ namespace fenvoTo.engine.render
                             tooLeft.Y = 500;
                             tooLeft.Z = 44500;
 
-                            tooFarB = diffA - tooFar;
-                            tooRight = diffA - tooLeft;
+                            tooFarB = position - tooFar;
+                            tooRight = position - tooLeft;
 
                             // Two circles of radius 1000 around fixed points stay clear of trees.
                             // Y is included in the test, but position.Y here is 0 or a neighbour's
