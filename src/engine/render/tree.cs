@@ -662,16 +662,16 @@ namespace fenvoTo.engine.render
                 if (m_RenderQueue[qi][j].distance >= (7000 * 7000))
                     continue;
                 pos1.Y += 48;
-                Matrix position = Matrix.CreateRotationY(t.rotation.Y);
+                Matrix transform = Matrix.CreateRotationY(t.rotation.Y);
 
-                position.Translation += pos1;
+                transform.Translation += pos1;
 
                 foreach (PhysicsElement element in t.tree.physics)
                 {
                     BoundingSphere mysphere = element.bSphere;
                     // The collision sphere was doubled in Add, so this broad test lets through
                     // more than the mesh alone.
-                    mysphere.Center = Vector3.Transform(mysphere.Center, position);
+                    mysphere.Center = Vector3.Transform(mysphere.Center, transform);
                     float? result = mysphere.Intersects(ray);
 
                     if (result != null)
@@ -686,22 +686,22 @@ namespace fenvoTo.engine.render
                             int i1 = element.indexBuff[ic++];
                             int i2 = element.indexBuff[ic++];
                             
-                            Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, position);
-                            Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, position);
-                            Vector3 v2 = Vector3.Transform((element.vertxBuff)[i2].pos, position);
+                            Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, transform);
+                            Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, transform);
+                            Vector3 v2 = Vector3.Transform((element.vertxBuff)[i2].pos, transform);
 
-                            float num = 0;
-                            if (math.math.IntersectRayTriangle(ref pos, ref dir, ref v0, ref v1, ref v2, ref num))
+                            float hitDist = 0;
+                            if (math.math.IntersectRayTriangle(ref pos, ref dir, ref v0, ref v1, ref v2, ref hitDist))
                             {
                                 // Only a hit closer than every earlier one replaces the result,
                                 // which makes the answer independent of tree order.
-                                if (num < lineNum)
+                                if (hitDist < lineNum)
                                 {
                                     if (element.name == "tree")
                                         material = MATERIAL_TREE;
                                     else if (element.name == "leaves")
                                         material = MATERIAL_LEAVES;
-                                    lineNum = num;
+                                    lineNum = hitDist;
                                     Vector3 edge1 = v1 - v0;
                                     Vector3 edge2 = v2 - v0;
 
@@ -753,9 +753,9 @@ namespace fenvoTo.engine.render
         public void Add(string name, Vector3 rotation, Vector3 scaling, Vector3 offset, Vector3 lodScale, Vector3 lodOffset, Vector3 billBoardScale, bool treeBurn)
         {
             TreeTypeStruct t = new TreeTypeStruct();
-            string ss = "models\\Environment\\Trees\\" + name;
+            string modelName = "models\\Environment\\Trees\\" + name;
             t.name = name;
-            t.model = Program.GetGame().Content.Load<Model>(ss);
+            t.model = Program.GetGame().Content.Load<Model>(modelName);
 
             t.rotation = rotation;
             t.scaling = scaling;
@@ -953,7 +953,7 @@ namespace fenvoTo.engine.render
                             continue;
 
                         Vector3 normal = Vector3.Zero;
-                        float px = physics.heightmap.Intersect(position, ref normal);
+                        float height = physics.heightmap.Intersect(position, ref normal);
 
                         // Ground whose normal is more than about 25.8 degrees from vertical (cos =
                         // 0.9) is too steep.
@@ -961,15 +961,15 @@ namespace fenvoTo.engine.render
                             continue;
                         // Trees are placed only where the height is between 48 and 2000. Each is
                         // sunk 8 units so its base does not float on sloped ground.
-                        if (px < 48.0f)
+                        if (height < 48.0f)
                             continue;
-                        if (px > 2000.0f)
+                        if (height > 2000.0f)
                             continue;
 
                         TreeInstanceStruct tree = new TreeInstanceStruct();
                         tree.tree = t;
                         tree.position = position;
-                        tree.position.Y = px - 8.0f;
+                        tree.position.Y = height - 8.0f;
                         tree.rotation.X = 0.0f;
                         tree.rotation.Y = (float)(l_rand.NextDouble() * Math.PI);
                         tree.rotation.Z = 0.0f;
@@ -1201,8 +1201,8 @@ namespace fenvoTo.engine.render
                         VERT_TREE_GRIDLOD[] vbb = new VERT_TREE_GRIDLOD[m_TreeGrid[lx].gridLODPrimCount + 4];
                         for (int num_trees = 0; num_trees < size; num_trees++)
                         {
-                            TreeInstanceStruct ss = (TreeInstanceStruct)m_TreeGrid[lx].treeList[num_trees];
-                            Vector3 vbillscale = ss.tree.billBoardScale;
+                            TreeInstanceStruct instance = (TreeInstanceStruct)m_TreeGrid[lx].treeList[num_trees];
+                            Vector3 vbillscale = instance.tree.billBoardScale;
 
                             Vector3 vcoord;
                             // This repeats the quad's first corner to close the join from the last
@@ -1214,8 +1214,8 @@ namespace fenvoTo.engine.render
                                 vcoord.Y *= vbillscale.Y;
                                 vcoord.Y += vbillscale.Z;
                                 vbb[lvi].Position = vcoord;
-                                vbb[lvi].Origin = ss.position;
-                                vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                                vbb[lvi].Origin = instance.position;
+                                vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                                 vbb[lvi++].TexV = 1;
                             }
 
@@ -1226,8 +1226,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 1;
                             
                             vcoord = coords[1];
@@ -1235,8 +1235,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 1;
 
                             vcoord = coords[2];
@@ -1244,8 +1244,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
 
                             vcoord = coords[3];
@@ -1253,8 +1253,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
 
                             // The last corner is written twice to open the join to the next tree.
@@ -1263,8 +1263,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
                         }
                         m_TreeGrid[lx].gridLODVertBuff.SetData<VERT_TREE_GRIDLOD>(vbb);
