@@ -1885,7 +1885,7 @@ namespace fenvoTo.engine.render
             // m_WeaponType, so it must be set before Initialize.
             m_BulletCount = m_Weapon.MagSize;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 // Three transform sets, one per queue slot, let update and draw work on different
                 // slots.
@@ -2340,9 +2340,9 @@ namespace fenvoTo.engine.render
         /// </summary>
         private static Vector3[] m_TreePositions = new Vector3[128];   
 
-        private bool[] m_BadGuyRender = new bool[3];
-        private Matrix[][] m_BadGuyTransform = new Matrix[3][];
-        private Matrix[] m_WeaponTransform = new Matrix[3];
+        private bool[] m_BadGuyRender = new bool[Game1.MAX_DATA_QUEUE];
+        private Matrix[][] m_BadGuyTransform = new Matrix[Game1.MAX_DATA_QUEUE][];
+        private Matrix[] m_WeaponTransform = new Matrix[Game1.MAX_DATA_QUEUE];
         private Vector3 tmpFlashPos = new Vector3(0.0f, 12.0f, -70.0f);
         private Vector3 tmpTranslation = new Vector3(3.75f, 1.0f, 0.75f);
         
