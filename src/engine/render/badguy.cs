@@ -504,7 +504,7 @@ namespace fenvoTo.engine.render
                                     // 8, so it selects the "m6010burst" cue and the 1–2 s
                                     // retrigger further down, and it produces 10 shots.
                                     m_WeaponFired = m_Dudehithard;
-                                    PlayAnimation(2, false);
+                                    PlayAnimation(m_Dudecrouchfire, false);
                                 }
                             }
                         }
