@@ -503,7 +503,7 @@ namespace fenvoTo.engine.render
                                     // burst and drops by one per shot. The value 10 is not 1, 3 or
                                     // 8, so it selects the "m6010burst" cue and the 1–2 s
                                     // retrigger further down, and it produces 10 shots.
-                                    m_WeaponFired = m_Dudehithard;
+                                    m_WeaponFired = 10;
                                     PlayAnimation(m_Dudecrouchfire, false);
                                 }
                             }
@@ -554,10 +554,9 @@ namespace fenvoTo.engine.render
                             if (m_PullTriggerTimer < 0.0f)
                             {
                                     m_WeaponFired = 0;
-                                    // This compares against m_Dudepronedead, which is 20, so 79 of
-                                    // 100 sniper trigger pulls fire. Changing the animation table
-                                    // changes the fire chance.
-                                    if (m_Random.Next(0, 100) > m_Dudepronedead)
+                                    // Next(0,100) > 20 passes for 21..99, so 79 of 100 sniper
+                                    // trigger pulls fire.
+                                    if (m_Random.Next(0, 100) > 20)
                                     {
                                         m_WeaponFired = 1;
                                         PlayAnimation(m_Dudecrouchfire, false);
@@ -961,7 +960,7 @@ namespace fenvoTo.engine.render
 
                 //
                 //Cacl dist
-                Matrix specialHackFinalXForm = m_PhysicsMesh[m_Dudecrouchdeath0].transform * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudecrouchdeath0]];
+                Matrix specialHackFinalXForm = m_PhysicsMesh[17].transform * m_BadGuyTransform[rqIndex][m_PhysicsBones[17]];
 
                 Vector3 vecTo0 = eyePos - specialHackFinalXForm.Translation;
                 vecTo0.Normalize();
@@ -1765,7 +1764,7 @@ namespace fenvoTo.engine.render
                 {
                     //
                     //Always mapped check first
-                    for (int i = 0; i < m_Dudecrouchdeath1; i++)
+                    for (int i = 0; i < 18; i++)
                     {
                         if (mesh.Name.Equals(m_PhysicsBoneMap[i].Name))
                         {
@@ -1812,7 +1811,7 @@ namespace fenvoTo.engine.render
                 m_Hat = Program.GetGame().Content.Load<Model>("models\\BadGuy\\hat00");
                 // The hat sits at a fixed offset from physics mesh 13's transform. Draw adds the
                 // pose of the same mesh's bone.
-                m_HatTrans = Matrix.CreateTranslation(0.5f, -0.5f, 1.5f) * m_PhysicsMesh[m_Dudehitleft].transform;
+                m_HatTrans = Matrix.CreateTranslation(0.5f, -0.5f, 1.5f) * m_PhysicsMesh[13].transform;
                 foreach (ModelMesh mesh in m_Hat.Meshes)
                 {
                     foreach (ModelMeshPart meshPart in mesh.MeshParts)
@@ -2126,7 +2125,7 @@ namespace fenvoTo.engine.render
                         {
                             if (effect != null)
                             {
-                                Matrix transform = m_HelmetTrans[mesh.ParentBone.Index] * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudehitleft]];
+                                Matrix transform = m_HelmetTrans[mesh.ParentBone.Index] * m_BadGuyTransform[rqIndex][m_PhysicsBones[13]];
                                 eps.m_matWorld.SetValue(transform);
                                 transform.Translation = Vector3.Zero;
                                 eps.m_matRotation.SetValue(transform);
@@ -2158,7 +2157,7 @@ namespace fenvoTo.engine.render
                         {
                             if (effect != null)
                             {
-                                Matrix transform = m_HatTrans * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudehitleft]];
+                                Matrix transform = m_HatTrans * m_BadGuyTransform[rqIndex][m_PhysicsBones[13]];
                                 eps.m_matWorld.SetValue(transform);
                                 transform.Translation = Vector3.Zero;
                                 eps.m_matRotation.SetValue(transform);
@@ -2234,7 +2233,7 @@ namespace fenvoTo.engine.render
                     float dist = 0.0f;
                     if (math.math.IntersectRayTriangle(ref pos, ref dir, ref p0, ref p1, ref p2, ref dist))
                     {
-                        if (i == m_Dudehitleft)
+                        if (i == 13)
                         {
                             m_HeadShot = true;
                         }
