@@ -385,7 +385,7 @@ namespace fenvoTo.engine.render
                 Vector3 vecToDesN = toDes;
                 vecToDesN.Normalize();
 
-                float d3 = toDes.LengthSquared();                
+                float dstSqrToDes = toDes.LengthSquared();                
                 m_DstSqrToU = toU.LengthSquared();
 
                 if (m_Class == CLASS_RPG)
@@ -788,7 +788,7 @@ namespace fenvoTo.engine.render
                     if (m_RouteState == RS_IN_ROUTE)
                     {   
                         //Dist From U
-                        if (d3 > BG_DIS_CLEARANCE_SQR && m_DstSqrToU > BG_DIS_ROUTE_2CLOSE_SQR)
+                        if (dstSqrToDes > BG_DIS_CLEARANCE_SQR && m_DstSqrToU > BG_DIS_ROUTE_2CLOSE_SQR)
                         {
                             UpdateInRoute(ref vecToDesN, vecToUN);
                             m_BadGuyPos = m_BadGuyPos + vecToDesN * m_Anims[m_CurrentAnim].moveSpeed * globalTimeScale;
@@ -814,7 +814,7 @@ namespace fenvoTo.engine.render
                             // A new leg starts only when the destination is still more than 128
                             // units away and the wait has run out. Callers must move m_BadGuyDes
                             // for the soldier to walk again.
-                            if (d3 > BG_DIS_CLEARANCE_SQR && m_AtDestinationTimer < 0.0f)
+                            if (dstSqrToDes > BG_DIS_CLEARANCE_SQR && m_AtDestinationTimer < 0.0f)
                             {
                                 m_CombatTimer = 0.0f;
                                 m_RouteState = RS_IN_ROUTE;
@@ -866,8 +866,8 @@ namespace fenvoTo.engine.render
                                 dir += (Program.GetGame().Huey.m_HeliDir * -1500.0f);
                             }
                             dir.Normalize();
-                            Vector3 posYouth = m_WeaponTransform[rqIndex].Translation + pos;
-                            rpg.Shoot( posYouth, dir, m_TargetPos, dir, false, true);
+                            Vector3 launchPos = m_WeaponTransform[rqIndex].Translation + pos;
+                            rpg.Shoot( launchPos, dir, m_TargetPos, dir, false, true);
                         }
                         else
                         {
@@ -991,27 +991,27 @@ namespace fenvoTo.engine.render
                     // gives 2, and every body adds 0 or 1 grenade.
                     if (m_BulletCount > 0)
                     {
-                        int ammo0 = 0;
-                        int ammo1 = 0;
-                        int ammo2 = 0;
+                        int ammoM4 = 0;
+                        int ammoRPG = 0;
+                        int ammoM60 = 0;
                         if (type0 == weapon.TYPE_RPG)
                         {
-                            ammo1 += 2;
+                            ammoRPG += 2;
                         }
                         else
                             if (type0 == weapon.TYPE_M4 || type0 == weapon.TYPE_SIG556)
                             {
-                                ammo0 += (m_BulletCount + 6);
+                                ammoM4 += (m_BulletCount + 6);
                             }
                             else
                                 if (type0 == weapon.TYPE_M60)
                                 {
-                                    ammo2 += (m_BulletCount + 20);
+                                    ammoM60 += (m_BulletCount + 20);
                                 }
 
-                        fps.AddAmmo(weapon.TYPE_M4, ammo0);
-                        fps.AddAmmo(weapon.TYPE_M60, ammo2);
-                        fps.AddAmmo(weapon.TYPE_RPG, ammo1);
+                        fps.AddAmmo(weapon.TYPE_M4, ammoM4);
+                        fps.AddAmmo(weapon.TYPE_M60, ammoM60);
+                        fps.AddAmmo(weapon.TYPE_RPG, ammoRPG);
                         fps.AddAmmo(weapon.TYPE_FRAGNADE, m_Random.Next(0, 2));
 
                         m_SoundBank.GetCue("getbullets").Play();
@@ -1337,10 +1337,10 @@ namespace fenvoTo.engine.render
             // ground.
             if (m_Health <= 0)
             {
-                Vector3 tmp51 = Vector3.Zero;
-                Vector3 stm51 = m_WeaponTransform[rqIndex].Translation;
-                stm51.Y = heightmap.Intersect(stm51, ref tmp51) + 8.0f;
-                m_WeaponTransform[rqIndex].Translation = stm51;
+                Vector3 groundNormal = Vector3.Zero;
+                Vector3 gunPos = m_WeaponTransform[rqIndex].Translation;
+                gunPos.Y = heightmap.Intersect(gunPos, ref groundNormal) + 8.0f;
+                m_WeaponTransform[rqIndex].Translation = gunPos;
             }
             m_Weapon.UpdateBG();
 
