@@ -915,7 +915,7 @@ namespace fenvoTo.engine.render
                             // The user map is read at 128 units per texel with a row stride of
                             // 512. 65536 / 128 = 512, so the whole planted square maps to 512×512
                             // entries. For example, (1280, 2560) gives 20 * 512 + 10 = 10250.
-                            int mi = (int)cz * LOD_TEXTURE_HEIGHT;
+                            int mi = (int)cz * 512;
                             int ii = (int)(cx);
                             int total = mi + ii;
 
