@@ -2253,9 +2253,9 @@ namespace fenvoTo.engine.render
             int anim = m_Dudehitdie04;
             if (m_Class != badguy.CLASS_PILOT)
             {
-                if (m_IsFPSCall && Game1.m_KillTutorial == 0)
+                if (m_IsFPSCall && Game1.m_KillTutorial == Game1.TUTORIAL_READY)
                 {
-                    Game1.m_KillTutorial = 1;
+                    Game1.m_KillTutorial = Game1.TUTORIAL_DRAW;
                 }
             }
 

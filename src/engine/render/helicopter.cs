@@ -665,9 +665,9 @@ namespace fenvoTo.engine.render
                 }
                 else
                 {
-                    if ((m_HeliPos.Y <= terrainVal)&&(Game1.m_PilotTutorial == 0))
+                    if ((m_HeliPos.Y <= terrainVal)&&(Game1.m_PilotTutorial == Game1.TUTORIAL_READY))
                     {
-                        Game1.m_PilotTutorial = 1;
+                        Game1.m_PilotTutorial = Game1.TUTORIAL_DRAW;
                     }
                 }
 

@@ -315,13 +315,13 @@ namespace fenvoTo.engine.render
                             //tut
                             if (m_Grenades[i].baguys)
                             {
-                                if (Game1.m_RPGTutorial == 0)
+                                if (Game1.m_RPGTutorial == Game1.TUTORIAL_READY)
                                 {
                                     Vector3 dif = m_Grenades[i].pos - myPos;
                                     // A hostile rocket within 1500 units of the player (2250000
                                     // squared) triggers the RPG tutorial once.
                                     if (dif.LengthSquared() < 2250000)
-                                        Game1.m_RPGTutorial = 1;
+                                        Game1.m_RPGTutorial = Game1.TUTORIAL_DRAW;
                                 }
                             }
                         }
