@@ -385,7 +385,7 @@ namespace fenvoTo.engine.render
                 Vector3 vecToDesN = toDes;
                 vecToDesN.Normalize();
 
-                float d3 = toDes.LengthSquared();                
+                float dstSqrToDes = toDes.LengthSquared();                
                 m_DstSqrToU = toU.LengthSquared();
 
                 if (m_Class == CLASS_RPG)
@@ -503,8 +503,8 @@ namespace fenvoTo.engine.render
                                     // burst and drops by one per shot. The value 10 is not 1, 3 or
                                     // 8, so it selects the "m6010burst" cue and the 1–2 s
                                     // retrigger further down, and it produces 10 shots.
-                                    m_WeaponFired = m_Dudehithard;
-                                    PlayAnimation(2, false);
+                                    m_WeaponFired = 10;
+                                    PlayAnimation(m_Dudecrouchfire, false);
                                 }
                             }
                         }
@@ -554,10 +554,9 @@ namespace fenvoTo.engine.render
                             if (m_PullTriggerTimer < 0.0f)
                             {
                                     m_WeaponFired = 0;
-                                    // This compares against m_Dudepronedead, which is 20, so 79 of
-                                    // 100 sniper trigger pulls fire. Changing the animation table
-                                    // changes the fire chance.
-                                    if (m_Random.Next(0, 100) > m_Dudepronedead)
+                                    // Next(0,100) > 20 passes for 21..99, so 79 of 100 sniper
+                                    // trigger pulls fire.
+                                    if (m_Random.Next(0, 100) > 20)
                                     {
                                         m_WeaponFired = 1;
                                         PlayAnimation(m_Dudecrouchfire, false);
@@ -789,7 +788,7 @@ namespace fenvoTo.engine.render
                     if (m_RouteState == RS_IN_ROUTE)
                     {   
                         //Dist From U
-                        if (d3 > BG_DIS_CLEARANCE_SQR && m_DstSqrToU > BG_DIS_ROUTE_2CLOSE_SQR)
+                        if (dstSqrToDes > BG_DIS_CLEARANCE_SQR && m_DstSqrToU > BG_DIS_ROUTE_2CLOSE_SQR)
                         {
                             UpdateInRoute(ref vecToDesN, vecToUN);
                             m_BadGuyPos = m_BadGuyPos + vecToDesN * m_Anims[m_CurrentAnim].moveSpeed * globalTimeScale;
@@ -815,7 +814,7 @@ namespace fenvoTo.engine.render
                             // A new leg starts only when the destination is still more than 128
                             // units away and the wait has run out. Callers must move m_BadGuyDes
                             // for the soldier to walk again.
-                            if (d3 > BG_DIS_CLEARANCE_SQR && m_AtDestinationTimer < 0.0f)
+                            if (dstSqrToDes > BG_DIS_CLEARANCE_SQR && m_AtDestinationTimer < 0.0f)
                             {
                                 m_CombatTimer = 0.0f;
                                 m_RouteState = RS_IN_ROUTE;
@@ -867,8 +866,8 @@ namespace fenvoTo.engine.render
                                 dir += (Program.GetGame().Huey.m_HeliDir * -1500.0f);
                             }
                             dir.Normalize();
-                            Vector3 posYouth = m_WeaponTransform[rqIndex].Translation + pos;
-                            rpg.Shoot( posYouth, dir, m_TargetPos, dir, false, true);
+                            Vector3 launchPos = m_WeaponTransform[rqIndex].Translation + pos;
+                            rpg.Shoot( launchPos, dir, m_TargetPos, dir, false, true);
                         }
                         else
                         {
@@ -961,7 +960,7 @@ namespace fenvoTo.engine.render
 
                 //
                 //Cacl dist
-                Matrix specialHackFinalXForm = m_PhysicsMesh[m_Dudecrouchdeath0].transform * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudecrouchdeath0]];
+                Matrix specialHackFinalXForm = m_PhysicsMesh[17].transform * m_BadGuyTransform[rqIndex][m_PhysicsBones[17]];
 
                 Vector3 vecTo0 = eyePos - specialHackFinalXForm.Translation;
                 vecTo0.Normalize();
@@ -992,27 +991,27 @@ namespace fenvoTo.engine.render
                     // gives 2, and every body adds 0 or 1 grenade.
                     if (m_BulletCount > 0)
                     {
-                        int ammo0 = 0;
-                        int ammo1 = 0;
-                        int ammo2 = 0;
+                        int ammoM4 = 0;
+                        int ammoRPG = 0;
+                        int ammoM60 = 0;
                         if (type0 == weapon.TYPE_RPG)
                         {
-                            ammo1 += 2;
+                            ammoRPG += 2;
                         }
                         else
                             if (type0 == weapon.TYPE_M4 || type0 == weapon.TYPE_SIG556)
                             {
-                                ammo0 += (m_BulletCount + 6);
+                                ammoM4 += (m_BulletCount + 6);
                             }
                             else
                                 if (type0 == weapon.TYPE_M60)
                                 {
-                                    ammo2 += (m_BulletCount + 20);
+                                    ammoM60 += (m_BulletCount + 20);
                                 }
 
-                        fps.AddAmmo(weapon.TYPE_M4, ammo0);
-                        fps.AddAmmo(weapon.TYPE_M60, ammo2);
-                        fps.AddAmmo(weapon.TYPE_RPG, ammo1);
+                        fps.AddAmmo(weapon.TYPE_M4, ammoM4);
+                        fps.AddAmmo(weapon.TYPE_M60, ammoM60);
+                        fps.AddAmmo(weapon.TYPE_RPG, ammoRPG);
                         fps.AddAmmo(weapon.TYPE_FRAGNADE, m_Random.Next(0, 2));
 
                         m_SoundBank.GetCue("getbullets").Play();
@@ -1338,10 +1337,10 @@ namespace fenvoTo.engine.render
             // ground.
             if (m_Health <= 0)
             {
-                Vector3 tmp51 = Vector3.Zero;
-                Vector3 stm51 = m_WeaponTransform[rqIndex].Translation;
-                stm51.Y = heightmap.Intersect(stm51, ref tmp51) + 8.0f;
-                m_WeaponTransform[rqIndex].Translation = stm51;
+                Vector3 groundNormal = Vector3.Zero;
+                Vector3 gunPos = m_WeaponTransform[rqIndex].Translation;
+                gunPos.Y = heightmap.Intersect(gunPos, ref groundNormal) + 8.0f;
+                m_WeaponTransform[rqIndex].Translation = gunPos;
             }
             m_Weapon.UpdateBG();
 
@@ -1765,7 +1764,7 @@ namespace fenvoTo.engine.render
                 {
                     //
                     //Always mapped check first
-                    for (int i = 0; i < m_Dudecrouchdeath1; i++)
+                    for (int i = 0; i < 18; i++)
                     {
                         if (mesh.Name.Equals(m_PhysicsBoneMap[i].Name))
                         {
@@ -1812,7 +1811,7 @@ namespace fenvoTo.engine.render
                 m_Hat = Program.GetGame().Content.Load<Model>("models\\BadGuy\\hat00");
                 // The hat sits at a fixed offset from physics mesh 13's transform. Draw adds the
                 // pose of the same mesh's bone.
-                m_HatTrans = Matrix.CreateTranslation(0.5f, -0.5f, 1.5f) * m_PhysicsMesh[m_Dudehitleft].transform;
+                m_HatTrans = Matrix.CreateTranslation(0.5f, -0.5f, 1.5f) * m_PhysicsMesh[13].transform;
                 foreach (ModelMesh mesh in m_Hat.Meshes)
                 {
                     foreach (ModelMeshPart meshPart in mesh.MeshParts)
@@ -1885,7 +1884,7 @@ namespace fenvoTo.engine.render
             // m_WeaponType, so it must be set before Initialize.
             m_BulletCount = m_Weapon.MagSize;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 // Three transform sets, one per queue slot, let update and draw work on different
                 // slots.
@@ -2126,7 +2125,7 @@ namespace fenvoTo.engine.render
                         {
                             if (effect != null)
                             {
-                                Matrix transform = m_HelmetTrans[mesh.ParentBone.Index] * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudehitleft]];
+                                Matrix transform = m_HelmetTrans[mesh.ParentBone.Index] * m_BadGuyTransform[rqIndex][m_PhysicsBones[13]];
                                 eps.m_matWorld.SetValue(transform);
                                 transform.Translation = Vector3.Zero;
                                 eps.m_matRotation.SetValue(transform);
@@ -2158,7 +2157,7 @@ namespace fenvoTo.engine.render
                         {
                             if (effect != null)
                             {
-                                Matrix transform = m_HatTrans * m_BadGuyTransform[rqIndex][m_PhysicsBones[m_Dudehitleft]];
+                                Matrix transform = m_HatTrans * m_BadGuyTransform[rqIndex][m_PhysicsBones[13]];
                                 eps.m_matWorld.SetValue(transform);
                                 transform.Translation = Vector3.Zero;
                                 eps.m_matRotation.SetValue(transform);
@@ -2234,7 +2233,7 @@ namespace fenvoTo.engine.render
                     float dist = 0.0f;
                     if (math.math.IntersectRayTriangle(ref pos, ref dir, ref p0, ref p1, ref p2, ref dist))
                     {
-                        if (i == m_Dudehitleft)
+                        if (i == 13)
                         {
                             m_HeadShot = true;
                         }
@@ -2254,9 +2253,9 @@ namespace fenvoTo.engine.render
             int anim = m_Dudehitdie04;
             if (m_Class != badguy.CLASS_PILOT)
             {
-                if (m_IsFPSCall && Game1.m_KillTutorial == 0)
+                if (m_IsFPSCall && Game1.m_KillTutorial == Game1.TUTORIAL_READY)
                 {
-                    Game1.m_KillTutorial = 1;
+                    Game1.m_KillTutorial = Game1.TUTORIAL_DRAW;
                 }
             }
 
@@ -2340,9 +2339,9 @@ namespace fenvoTo.engine.render
         /// </summary>
         private static Vector3[] m_TreePositions = new Vector3[128];   
 
-        private bool[] m_BadGuyRender = new bool[3];
-        private Matrix[][] m_BadGuyTransform = new Matrix[3][];
-        private Matrix[] m_WeaponTransform = new Matrix[3];
+        private bool[] m_BadGuyRender = new bool[Game1.MAX_DATA_QUEUE];
+        private Matrix[][] m_BadGuyTransform = new Matrix[Game1.MAX_DATA_QUEUE][];
+        private Matrix[] m_WeaponTransform = new Matrix[Game1.MAX_DATA_QUEUE];
         private Vector3 tmpFlashPos = new Vector3(0.0f, 12.0f, -70.0f);
         private Vector3 tmpTranslation = new Vector3(3.75f, 1.0f, 0.75f);
         

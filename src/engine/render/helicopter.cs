@@ -101,7 +101,7 @@ namespace fenvoTo.engine.render
         Texture2D m_HeliTexture;
         Texture2D m_HeliNormalMap;
 
-        Matrix[] m_HeliTransform = new Matrix[3];
+        Matrix[] m_HeliTransform = new Matrix[Game1.MAX_DATA_QUEUE];
 
         static prop m_HeliModelCrash;
 
@@ -109,8 +109,8 @@ namespace fenvoTo.engine.render
         public static float m_TRotor = 0.0f;
         public static float m_BRotor = 0.0f;
         public static Vector3 m_BRotorTrans = Vector3.Zero;
-        Matrix[] m_HeliTRotor = new Matrix[3];
-        Matrix[] m_HeliBRotor = new Matrix[3];
+        Matrix[] m_HeliTRotor = new Matrix[Game1.MAX_DATA_QUEUE];
+        Matrix[] m_HeliBRotor = new Matrix[Game1.MAX_DATA_QUEUE];
     #endregion //Rotors
 
         #region NewM60
@@ -273,7 +273,7 @@ namespace fenvoTo.engine.render
                     part.Effect = Game1.GetEffect();
                 }
             }
-            for (int x = 0; x < 3; x++)
+            for (int x = 0; x < Game1.MAX_DATA_QUEUE; x++)
             {
                 m_HeliTransform[x] = Matrix.Identity;
             }
@@ -299,7 +299,7 @@ namespace fenvoTo.engine.render
         /// </summary>
         public void Reset()
         {
-            for (int x = 0; x < 3; x++)
+            for (int x = 0; x < Game1.MAX_DATA_QUEUE; x++)
             {
                 m_HeliTransform[x] = Matrix.Identity;
             }
@@ -665,9 +665,9 @@ namespace fenvoTo.engine.render
                 }
                 else
                 {
-                    if ((m_HeliPos.Y <= terrainVal)&&(Game1.m_PilotTutorial == 0))
+                    if ((m_HeliPos.Y <= terrainVal)&&(Game1.m_PilotTutorial == Game1.TUTORIAL_READY))
                     {
-                        Game1.m_PilotTutorial = 1;
+                        Game1.m_PilotTutorial = Game1.TUTORIAL_DRAW;
                     }
                 }
 
@@ -727,26 +727,26 @@ namespace fenvoTo.engine.render
                 }
             }
             #endregion //2 Extraction
-            // "up" is really the flattened heading. It is Forward in the matrix built below.
-            Vector3 up = m_HeliDir;
+            // The flattened heading. It is Forward in the matrix built below.
+            Vector3 heading = m_HeliDir;
             float rollValue;
-            up.Y = 0.0f;
-            up.Normalize();
+            heading.Y = 0.0f;
+            heading.Normalize();
             Vector3 rollValueVec = Vector3.Cross(m_HeliDirLast, Vector3.Up);
             // Roll comes from how much the new flattened heading turns sideways from last frame's
             // direction. The turn is scaled by -64, or by a gentler -24 while falling.
-            rollValue = Vector3.Dot(rollValueVec, up) * -64.0f;
+            rollValue = Vector3.Dot(rollValueVec, heading) * -64.0f;
             if ((m_CurrentRoute == m_Route1) && (m_ShootDown))
             {
-                rollValue = Vector3.Dot(rollValueVec, up) * -24.0f;
+                rollValue = Vector3.Dot(rollValueVec, heading) * -24.0f;
             }
             m_HeliRoll = math.math.fltLerp(m_HeliRoll, rollValue, gameTime * 0.000125f);
             Matrix rotmat = Matrix.CreateFromAxisAngle(m_HeliDir, m_HeliRoll);
             m_HeliUp = Vector3.Transform(Vector3.UnitY, rotmat);
             m_HeliTransform[rqIndex] = Matrix.Identity;
-            m_HeliTransform[rqIndex].Forward = up;
+            m_HeliTransform[rqIndex].Forward = heading;
             m_HeliTransform[rqIndex].Up = m_HeliUp;
-            m_HeliTransform[rqIndex].Right = Vector3.Cross(up, m_HeliUp);
+            m_HeliTransform[rqIndex].Right = Vector3.Cross(heading, m_HeliUp);
             m_HeliTransform[rqIndex].Right *= 1.0f / m_HeliTransform[rqIndex].Right.Length();
             m_HeliRight = m_HeliTransform[rqIndex].Right;
             // The scale is applied after the axes are set and before the translation. It also
@@ -769,9 +769,9 @@ namespace fenvoTo.engine.render
 
             if (cameraIsFollowing)
             {
-                m_HeliYaw = (float)math.math.AngleBetweenVectors(up, m_HeliUTargetYaw);
+                m_HeliYaw = (float)math.math.AngleBetweenVectors(heading, m_HeliUTargetYaw);
                 // AngleBetweenVectors has no sign, so the sign comes from the heading's X.
-                if (up.X < 0)
+                if (heading.X < 0)
                 {
                     m_HeliYaw *= -1.0f;
                 }

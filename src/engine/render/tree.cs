@@ -65,9 +65,9 @@ namespace fenvoTo.engine.render
 
             public VertexBuffer lodVertBuff;
 
-            public int[] numInstances = new int[3];
-            public VertexBuffer[] positionVertBuff = new VertexBuffer[3];
-            public Vector3[][] positionConstBuff = new Vector3[3][];
+            public int[] numInstances = new int[Game1.MAX_DATA_QUEUE];
+            public VertexBuffer[] positionVertBuff = new VertexBuffer[Game1.MAX_DATA_QUEUE];
+            public Vector3[][] positionConstBuff = new Vector3[Game1.MAX_DATA_QUEUE][];
 
             public Matrix[] treeTransforms;
 
@@ -131,14 +131,14 @@ namespace fenvoTo.engine.render
 
         static Random m_Rand;
 
-        static private int[] m_NumInstances = new int[3];
-        static private Vector3[][] m_InstanceScratchBuff = new Vector3[3][];
-        static private VertexBuffer[] m_PositionVertBuff = new VertexBuffer[3];
+        static private int[] m_NumInstances = new int[Game1.MAX_DATA_QUEUE];
+        static private Vector3[][] m_InstanceScratchBuff = new Vector3[Game1.MAX_DATA_QUEUE][];
+        static private VertexBuffer[] m_PositionVertBuff = new VertexBuffer[Game1.MAX_DATA_QUEUE];
 
-        static private int[] m_NumTreeInRenderQueue = new int[3];
-        static private TreeRenderQueueStruct[][] m_RenderQueue = new TreeRenderQueueStruct[3][];
-        static private int[] m_NumGridInRenderQueue = new int[3];
-        static private TreeGridStruct[][] m_GridRenderQueue = new TreeGridStruct[3][];
+        static private int[] m_NumTreeInRenderQueue = new int[Game1.MAX_DATA_QUEUE];
+        static private TreeRenderQueueStruct[][] m_RenderQueue = new TreeRenderQueueStruct[Game1.MAX_DATA_QUEUE][];
+        static private int[] m_NumGridInRenderQueue = new int[Game1.MAX_DATA_QUEUE];
+        static private TreeGridStruct[][] m_GridRenderQueue = new TreeGridStruct[Game1.MAX_DATA_QUEUE][];
 
         TreeRenderQueueStruct l_tmpSwap = new TreeRenderQueueStruct();
         TreeRenderQueueStruct l_bumpSwap = new TreeRenderQueueStruct();
@@ -662,16 +662,16 @@ namespace fenvoTo.engine.render
                 if (m_RenderQueue[qi][j].distance >= (7000 * 7000))
                     continue;
                 pos1.Y += 48;
-                Matrix position = Matrix.CreateRotationY(t.rotation.Y);
+                Matrix transform = Matrix.CreateRotationY(t.rotation.Y);
 
-                position.Translation += pos1;
+                transform.Translation += pos1;
 
                 foreach (PhysicsElement element in t.tree.physics)
                 {
                     BoundingSphere mysphere = element.bSphere;
                     // The collision sphere was doubled in Add, so this broad test lets through
                     // more than the mesh alone.
-                    mysphere.Center = Vector3.Transform(mysphere.Center, position);
+                    mysphere.Center = Vector3.Transform(mysphere.Center, transform);
                     float? result = mysphere.Intersects(ray);
 
                     if (result != null)
@@ -682,26 +682,26 @@ namespace fenvoTo.engine.render
                         // the raised position are applied, as in Draw.
                         for (int i = 0; i < element.numPrim; i++)
                         {
-                            int i0 = (int)(element.indexBuff)[ic++];
-                            int i1 = (int)(element.indexBuff)[ic++];
-                            int i2 = (int)(element.indexBuff)[ic++];
+                            int i0 = element.indexBuff[ic++];
+                            int i1 = element.indexBuff[ic++];
+                            int i2 = element.indexBuff[ic++];
                             
-                            Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, position);
-                            Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, position);
-                            Vector3 v2 = Vector3.Transform((element.vertxBuff)[i2].pos, position);
+                            Vector3 v0 = Vector3.Transform((element.vertxBuff)[i0].pos, transform);
+                            Vector3 v1 = Vector3.Transform((element.vertxBuff)[i1].pos, transform);
+                            Vector3 v2 = Vector3.Transform((element.vertxBuff)[i2].pos, transform);
 
-                            float num = 0;
-                            if (math.math.IntersectRayTriangle(ref pos, ref dir, ref v0, ref v1, ref v2, ref num))
+                            float hitDist = 0;
+                            if (math.math.IntersectRayTriangle(ref pos, ref dir, ref v0, ref v1, ref v2, ref hitDist))
                             {
                                 // Only a hit closer than every earlier one replaces the result,
                                 // which makes the answer independent of tree order.
-                                if (num < lineNum)
+                                if (hitDist < lineNum)
                                 {
                                     if (element.name == "tree")
                                         material = MATERIAL_TREE;
                                     else if (element.name == "leaves")
                                         material = MATERIAL_LEAVES;
-                                    lineNum = num;
+                                    lineNum = hitDist;
                                     Vector3 edge1 = v1 - v0;
                                     Vector3 edge2 = v2 - v0;
 
@@ -732,7 +732,7 @@ namespace fenvoTo.engine.render
             numtree = 0;
             int x = (int)pos.X / m_GridSizeX;
             int z = (int)pos.Z / m_GridSizeZ;
-            int qx = (int)x + z * NUM_TREE_GRIDXZ;
+            int qx = x + z * NUM_TREE_GRIDXZ;
 
             if (qx >= 0)
             {
@@ -753,9 +753,9 @@ namespace fenvoTo.engine.render
         public void Add(string name, Vector3 rotation, Vector3 scaling, Vector3 offset, Vector3 lodScale, Vector3 lodOffset, Vector3 billBoardScale, bool treeBurn)
         {
             TreeTypeStruct t = new TreeTypeStruct();
-            string ss = "models\\Environment\\Trees\\" + name;
+            string modelName = "models\\Environment\\Trees\\" + name;
             t.name = name;
-            t.model = Program.GetGame().Content.Load<Model>(ss);
+            t.model = Program.GetGame().Content.Load<Model>(modelName);
 
             t.rotation = rotation;
             t.scaling = scaling;
@@ -915,7 +915,7 @@ namespace fenvoTo.engine.render
                             // The user map is read at 128 units per texel with a row stride of
                             // 512. 65536 / 128 = 512, so the whole planted square maps to 512×512
                             // entries. For example, (1280, 2560) gives 20 * 512 + 10 = 10250.
-                            int mi = (int)cz * LOD_TEXTURE_HEIGHT;
+                            int mi = (int)cz * 512;
                             int ii = (int)(cx);
                             int total = mi + ii;
 
@@ -929,8 +929,6 @@ namespace fenvoTo.engine.render
                             else if ((fps.m_UserMap[total] & 0x0000FF00) > 0)
                                 skip = false;
 
-                            Vector3 diffA = position;
-
                             Vector3 tooFar, tooLeft, tooFarB, tooRight;
                             tooFar.X = 13900;
                             tooFar.Y = 500;
@@ -940,8 +938,8 @@ namespace fenvoTo.engine.render
                             tooLeft.Y = 500;
                             tooLeft.Z = 44500;
 
-                            tooFarB = diffA - tooFar;
-                            tooRight = diffA - tooLeft;
+                            tooFarB = position - tooFar;
+                            tooRight = position - tooLeft;
 
                             // Two circles of radius 1000 around fixed points stay clear of trees.
                             // Y is included in the test, but position.Y here is 0 or a neighbour's
@@ -955,7 +953,7 @@ namespace fenvoTo.engine.render
                             continue;
 
                         Vector3 normal = Vector3.Zero;
-                        float px = physics.heightmap.Intersect(position, ref normal);
+                        float height = physics.heightmap.Intersect(position, ref normal);
 
                         // Ground whose normal is more than about 25.8 degrees from vertical (cos =
                         // 0.9) is too steep.
@@ -963,15 +961,15 @@ namespace fenvoTo.engine.render
                             continue;
                         // Trees are placed only where the height is between 48 and 2000. Each is
                         // sunk 8 units so its base does not float on sloped ground.
-                        if (px < 48.0f)
+                        if (height < 48.0f)
                             continue;
-                        if (px > 2000.0f)
+                        if (height > 2000.0f)
                             continue;
 
                         TreeInstanceStruct tree = new TreeInstanceStruct();
                         tree.tree = t;
                         tree.position = position;
-                        tree.position.Y = px - 8.0f;
+                        tree.position.Y = height - 8.0f;
                         tree.rotation.X = 0.0f;
                         tree.rotation.Y = (float)(l_rand.NextDouble() * Math.PI);
                         tree.rotation.Z = 0.0f;
@@ -1185,9 +1183,9 @@ namespace fenvoTo.engine.render
         /// </summary>
         public void MakeGridLodsOfTree()
         {
-            for (int z = 0; z < 32; z++)
+            for (int z = 0; z < NUM_TREE_GRIDXZ; z++)
             {
-                for (int x = 0; x < 32; x++)
+                for (int x = 0; x < NUM_TREE_GRIDXZ; x++)
                 {
                     int lx = x + z * NUM_TREE_GRIDXZ;
                     m_TreeGrid[lx].gridLODPrimCount = 0;
@@ -1200,11 +1198,11 @@ namespace fenvoTo.engine.render
                         m_TreeGrid[lx].gridLODVertBuff = new VertexBuffer(Game1.GetDevice(), num_bytes, BufferUsage.None);
                         int lvi = 0;
                         int size = m_TreeGrid[lx].treeList.Count;
-                        VERT_TREE_GRIDLOD[] vbb = new VERT_TREE_GRIDLOD[(int)m_TreeGrid[lx].gridLODPrimCount + 4];
+                        VERT_TREE_GRIDLOD[] vbb = new VERT_TREE_GRIDLOD[m_TreeGrid[lx].gridLODPrimCount + 4];
                         for (int num_trees = 0; num_trees < size; num_trees++)
                         {
-                            TreeInstanceStruct ss = (TreeInstanceStruct)m_TreeGrid[lx].treeList[num_trees];
-                            Vector3 vbillscale = ss.tree.billBoardScale;
+                            TreeInstanceStruct instance = (TreeInstanceStruct)m_TreeGrid[lx].treeList[num_trees];
+                            Vector3 vbillscale = instance.tree.billBoardScale;
 
                             Vector3 vcoord;
                             // This repeats the quad's first corner to close the join from the last
@@ -1216,8 +1214,8 @@ namespace fenvoTo.engine.render
                                 vcoord.Y *= vbillscale.Y;
                                 vcoord.Y += vbillscale.Z;
                                 vbb[lvi].Position = vcoord;
-                                vbb[lvi].Origin = ss.position;
-                                vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                                vbb[lvi].Origin = instance.position;
+                                vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                                 vbb[lvi++].TexV = 1;
                             }
 
@@ -1228,8 +1226,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 1;
                             
                             vcoord = coords[1];
@@ -1237,8 +1235,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 1;
 
                             vcoord = coords[2];
@@ -1246,8 +1244,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset + 1) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
 
                             vcoord = coords[3];
@@ -1255,8 +1253,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
 
                             // The last corner is written twice to open the join to the next tree.
@@ -1265,8 +1263,8 @@ namespace fenvoTo.engine.render
                             vcoord.Y *= vbillscale.Y;
                             vcoord.Y += vbillscale.Z;
                             vbb[lvi].Position = vcoord;
-                            vbb[lvi].Origin = ss.position;
-                            vbb[lvi].TexU = (ss.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
+                            vbb[lvi].Origin = instance.position;
+                            vbb[lvi].TexU = (instance.tree.lodTextureOffset) * LOD_TEXTURE_SCALE;
                             vbb[lvi++].TexV = 0;
                         }
                         m_TreeGrid[lx].gridLODVertBuff.SetData<VERT_TREE_GRIDLOD>(vbb);
