@@ -212,7 +212,7 @@ namespace fenvoTo.engine.input
         KeyboardState oldState;
 
         public static float eTime = 0;
-        public static float divisor = (float)(254);
+        public static float divisor = 254;
         /// <summary>
         /// gameTime is the elapsed time that drives every cooldown. The timers count down at
         /// different rates: inputTimer at 0.005, crouchTimer at 0.01, the rest at 0.001. So a
@@ -433,8 +433,8 @@ namespace fenvoTo.engine.input
                     // The magnitude and the sign are handled separately. The curve below is
                     // applied to |stick|, and the original sign is restored afterwards. stickInput
                     // keeps the raw magnitudes.
-                    wantsLook.X = (float)Math.Abs(wantsLook.X);
-                    wantsLook.Y = (float)Math.Abs(wantsLook.Y);
+                    wantsLook.X = Math.Abs(wantsLook.X);
+                    wantsLook.Y = Math.Abs(wantsLook.Y);
                     stickInput = wantsLook;
 
                     // cosh(k*s) - 1 gives a response near zero close to centre and a steep rise at
