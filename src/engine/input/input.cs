@@ -137,9 +137,9 @@ namespace fenvoTo.engine.input
         {
             
             m_InputMutex.WaitOne();
-            Boolean tf = run;
+            Boolean returnVal = run;
             m_InputMutex.ReleaseMutex();
-            return tf;
+            return returnVal;
         }
         public static bool GetSighted()
         {
@@ -426,10 +426,10 @@ namespace fenvoTo.engine.input
                         }
                     }
 
-                    float tempLook;
-                    float tempLook2;
-                    tempLook = wantsLook.X;
-                    tempLook2 = wantsLook.Y;
+                    float rawLookX;
+                    float rawLookY;
+                    rawLookX = wantsLook.X;
+                    rawLookY = wantsLook.Y;
                     // The magnitude and the sign are handled separately. The curve below is
                     // applied to |stick|, and the original sign is restored afterwards. stickInput
                     // keeps the raw magnitudes.
@@ -442,11 +442,11 @@ namespace fenvoTo.engine.input
                     // gives about 13.6 and half a stick gives about 1.98.
                     wantsLook.X = (float)(Math.Cosh(wantsLook.X * 0.5f * (9.0f * m_StickSensitivity)) - 1);
                     wantsLook.Y = (float)(Math.Cosh(wantsLook.Y * 0.5f * (8.0f * m_StickSensitivity)) - 1);
-                    if (tempLook < 0)
+                    if (rawLookX < 0)
                     {
                         wantsLook.X = wantsLook.X * -1;
                     }
-                    if (tempLook2 < 0)
+                    if (rawLookY < 0)
                     {
                         wantsLook.Y = wantsLook.Y * -1;
                     }
