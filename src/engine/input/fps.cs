@@ -712,23 +712,23 @@ namespace fenvoTo.engine.input
             // determine test death pos?
             if (m_TestDeathTimer > 5.0f)
             {
-                bool rsu = false;
+                bool forceSave = false;
                 if (Program.GetGame().Huey.m_AttachedToHuey && (helicopter.m_CurrentRoute == helicopter.m_Route0))
                 {
-                    rsu = true;
+                    forceSave = true;
                 }
 
                 m_TestDeathTimer = 0.0f;
                 // lets see if we can save our progress
-                if (badguy.m_PilotSaved || rsu)
+                if (badguy.m_PilotSaved || forceSave)
                 {
                     // yep saved
-                    if ((m_DeathTimer > 60.0f) || rsu)
+                    if ((m_DeathTimer > 60.0f) || forceSave)
                     {
                         // yep save out
                         m_DeathTimer = 0;
 
-                        if ((farmers.m_InCombat == false) || rsu)
+                        if ((farmers.m_InCombat == false) || forceSave)
                         {
                             m_PosDeathSave = m_Pos;
                             m_LookAtDeathSave = m_At;
@@ -921,7 +921,7 @@ namespace fenvoTo.engine.input
 
                 // Holds the position from before this frame's movement, so the nav map check can
                 // roll the move back.
-                Vector3 posNew = m_Pos;
+                Vector3 posOld = m_Pos;
 
                 // add any movement done relative to camera
                 m_Pos += (m_MovementFactor * m_Speed) * gameTime;
@@ -930,13 +930,13 @@ namespace fenvoTo.engine.input
                 if (m_Fly == false)
                 {
                     // bounds check before chop code
-                    Vector3 v = m_Pos;
+                    Vector3 checkPos = m_Pos;
 
                     // Only the stick-driven step is tested against the nav map. The tree, rock,
                     // cabin, helicopter and shed pushes below are added after this check and are
                     // never tested against it.
-                    float fx = v.X / 128.0f;
-                    float fz = v.Z / 128.0f;
+                    float fx = checkPos.X / 128.0f;
+                    float fz = checkPos.Z / 128.0f;
 
                     // Row of the 512x512 navigation map: each map cell covers 128 world units, so
                     // a Z of 1000 gives row 7 and a base index of 3584. The cast truncates, so
@@ -950,7 +950,7 @@ namespace fenvoTo.engine.input
                     // the position goes back to where it was before this frame's stick movement.
                     if ((m_UserMap[index] & 0xff000000) < 1)
                     {
-                        m_Pos = posNew;
+                        m_Pos = posOld;
                     }
 
                     m_InMineField = false;
@@ -996,16 +996,16 @@ namespace fenvoTo.engine.input
                     {
                         Vector3 tdis = GetEyePos() - finds[i];
                         tdis.Y = 0;
-                        float termial = tdis.LengthSquared();
+                        float treeDisSqr = tdis.LengthSquared();
 
                         // 96 squared = 9216 ~ radius of tree
-                        if (termial < 9216.0f)
+                        if (treeDisSqr < 9216.0f)
                         {
                             // The push is away from the trunk on the XZ plane and fades linearly
                             // to zero at the 96 unit radius. At a squared distance of 4608 (about
                             // 68 units) the offset is scaled by 0.5. Only the first tree found
                             // inside the radius pushes, because of the break.
-                            totalTreeforce += tdis * (1.0f - (termial / 9216.0f));
+                            totalTreeforce += tdis * (1.0f - (treeDisSqr / 9216.0f));
                             break;
                         }
                     }
@@ -1021,14 +1021,14 @@ namespace fenvoTo.engine.input
                 RockStruct rock = new RockStruct();
                 // The return value is compared against the squared physics radius below, so it is
                 // treated as a squared distance to the nearest rock.
-                float roch = rocks.Intersect(ref m_Pos, ref deltaMove, ref rock);
+                float rockDisSqr = rocks.Intersect(ref m_Pos, ref deltaMove, ref rock);
 
                 if (rock.model != null)
                 {
                     dis = rock.model.PropPhysicsRadius;
                     dis *= dis;
 
-                    if (roch < dis)
+                    if (rockDisSqr < dis)
                     {
                         // possible collision with that real block of rock
                         // check with ray as why we cant ajust the checks 
@@ -1059,7 +1059,7 @@ namespace fenvoTo.engine.input
                             {
                                 remove = false;
                                 deltaMove.Y = 0.0f;
-                                m_Pos += deltaMove * (1.0f - (roch / dis));
+                                m_Pos += deltaMove * (1.0f - (rockDisSqr / dis));
                             }
                             else
                             {
@@ -1111,16 +1111,16 @@ namespace fenvoTo.engine.input
                     raisePlayer = true;
                 }
 
-                int huey49Hit = 0;
-                float[] huey49Dists = new float[8];
-                Vector3[] huey49Vecs = new Vector3[8];
-                if (helicopter.IntersectSphere(ref eye, 64.0f, ref huey49Vecs, ref huey49Dists, ref huey49Hit, 8))
+                int hueyHits = 0;
+                float[] hueyDists = new float[8];
+                Vector3[] hueyVecs = new Vector3[8];
+                if (helicopter.IntersectSphere(ref eye, 64.0f, ref hueyVecs, ref hueyDists, ref hueyHits, 8))
                 {
                     // affect player
                     // (radius - dist)
-                    for (int i = 0; i < huey49Hit; i++)
+                    for (int i = 0; i < hueyHits; i++)
                     {
-                        m_Pos += huey49Vecs[i] * huey49Dists[i];
+                        m_Pos += hueyVecs[i] * hueyDists[i];
                     }
                 }
 
@@ -1412,8 +1412,8 @@ namespace fenvoTo.engine.input
 
                 float dotx = Vector3.Dot(meanHit, dd);
 
-                Vector3 dif2 = Vector3.Cross(Vector3.UnitY, dd);
-                float res = Vector3.Dot(meanHit, dif2);
+                Vector3 side = Vector3.Cross(Vector3.UnitY, dd);
+                float res = Vector3.Dot(meanHit, side);
 
                 // dotx measures how far the incoming fire is ahead of or behind the view. Side
                 // hits give the most yaw kick. res picks the turn direction from which side the
@@ -1618,7 +1618,7 @@ namespace fenvoTo.engine.input
                 Vector3 up = new Vector3(0, 1, 0);
 
                 // resulting collision point gets written to this vector
-                Vector3 colNorm = new Vector3(0, 1, 0);
+                Vector3 hitPoint = new Vector3(0, 1, 0);
 
                 //
                 // spawn bullet tracer
@@ -1642,7 +1642,7 @@ namespace fenvoTo.engine.input
                 // and fixed counts in a 32-shot cycle for the dual gun.
                 m_TracerBullet++;
 
-                Vector3 consumpOff = Vector3.Zero;
+                Vector3 bulletSpawn2 = Vector3.Zero;
 
                 if (thisweptype == weapon.TYPE_M60)
                 {
@@ -1665,7 +1665,7 @@ namespace fenvoTo.engine.input
                             offset.Y = 14;
                             offset.Z = -80;
 
-                            consumpOff = Vector3.Transform(offset2, gunMat) + bodyPos;
+                            bulletSpawn2 = Vector3.Transform(offset2, gunMat) + bodyPos;
                         }
 
                 Vector3 bulletSpawn = Vector3.Transform(offset, gunMat) + bodyPos;
@@ -1694,12 +1694,12 @@ namespace fenvoTo.engine.input
                     }
                     else
                     {
-                        particles.SpawnMuzzleFlash(ref consumpOff, ref bodyForce, true);
+                        particles.SpawnMuzzleFlash(ref bulletSpawn2, ref bodyForce, true);
                         if ((m_TracerBullet == 2) ||
                          (m_TracerBullet == 12) ||
                          (m_TracerBullet == 22))
                         {
-                            particles.SpawnTracerBullet(ref consumpOff, ref vecLine, true);
+                            particles.SpawnTracerBullet(ref bulletSpawn2, ref vecLine, true);
                         }
                     }
 
@@ -1774,29 +1774,29 @@ namespace fenvoTo.engine.input
                         up *= -1.0f;
                     }
 
-                    colNorm = m_Eye + (vecLine * disX);
+                    hitPoint = m_Eye + (vecLine * disX);
 
                     if (prop.m_MaterialHitType == 1)
                     {
-                        particles.SpawnBulletHitMetal(ref colNorm, ref up);
+                        particles.SpawnBulletHitMetal(ref hitPoint, ref up);
                         m_fpsStepSoundBank.GetCue("hitmetal00").Play();
                     }
                     else
                         if (prop.m_MaterialHitType == 2)
                         {
-                            particles.SpawnBulletHitWood(ref colNorm, ref up);
+                            particles.SpawnBulletHitWood(ref hitPoint, ref up);
                             m_fpsStepSoundBank.GetCue("hitwood00").Play();
                         }
                         else
                             if (prop.m_MaterialHitType == 3)
                             {
-                                particles.SpawnBulletHitRock(ref colNorm, ref up);
+                                particles.SpawnBulletHitRock(ref hitPoint, ref up);
                                 m_fpsStepSoundBank.GetCue("hitwood00").Play();
                             }
                             else
                                 if (prop.m_MaterialHitType == 4)
                                 {
-                                    particles.SpawnBulletHitRock(ref colNorm, ref up);
+                                    particles.SpawnBulletHitRock(ref hitPoint, ref up);
                                     m_fpsStepSoundBank.GetCue("hitwood00").Play();
                                 }
 
@@ -1808,16 +1808,16 @@ namespace fenvoTo.engine.input
                     {
                         // tree particles
                         up.Normalize();
-                        colNorm = m_Eye + (vecLine * disX);
+                        hitPoint = m_Eye + (vecLine * disX);
 
                         if (outmat == tree.MATERIAL_LEAVES)
                         {
-                            particles.SpawnBulletHitLeaves(ref colNorm, ref up);
+                            particles.SpawnBulletHitLeaves(ref hitPoint, ref up);
                         }
                         else
                             if (outmat == tree.MATERIAL_TREE)
                             {
-                                particles.SpawnBulletHitTree(ref colNorm, ref up);
+                                particles.SpawnBulletHitTree(ref hitPoint, ref up);
                                 m_fpsStepSoundBank.GetCue("hitwood00").Play();
                             }
 
@@ -1830,10 +1830,10 @@ namespace fenvoTo.engine.input
                             up.Normalize();
                             up *= -1;
 
-                            colNorm = m_Eye + (vecLine * disX);
+                            hitPoint = m_Eye + (vecLine * disX);
 
 
-                            particles.SpawnBulletHitRock(ref colNorm, ref up);
+                            particles.SpawnBulletHitRock(ref hitPoint, ref up);
                             m_fpsStepSoundBank.GetCue("hitwood00").Play();
 
                         }
@@ -1848,25 +1848,25 @@ namespace fenvoTo.engine.input
                 if (Program.GetGame().Farmers.Intersect(ref m_Eye, ref vecLine, disX) == false)
                 {
                     // not intersecting so compute hit locations
-                    float lenn = heightmap.Intersect(m_Eye, vecLine, ref up, ref colNorm);
+                    float lenn = heightmap.Intersect(m_Eye, vecLine, ref up, ref hitPoint);
 
                     // water periods
                     if ((lenn > 0) && (lenn < 10000))
                     {
                         // Ground hits below Y -16 count as water.
-                        if (colNorm.Y < -16.0f)
+                        if (hitPoint.Y < -16.0f)
                         {
-                            particles.SpawnBulletHitWater(colNorm);
+                            particles.SpawnBulletHitWater(hitPoint);
                         }
                         else
                         {
                             if (Vector3.Dot(up, Vector3.UnitY) < 0)
                             {
-                                particles.SpawnBulletHitDirt(colNorm);
+                                particles.SpawnBulletHitDirt(hitPoint);
                             }
                             else
                             {
-                                particles.SpawnBulletHitDirt(colNorm);
+                                particles.SpawnBulletHitDirt(hitPoint);
                             }
                         }
                     }
