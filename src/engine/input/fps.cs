@@ -222,7 +222,7 @@ namespace fenvoTo.engine.input
         static private SoundBank m_fpsStepSoundBank;
         static private WaveBank m_fpsStepWaveBank;
 
-        static BulletHit[] m_BulletHits = new BulletHit[3];
+        static BulletHit[] m_BulletHits = new BulletHit[Game1.MAX_DATA_QUEUE];
         static public uint[] m_UserMap = new uint[512*512];
 
         public bool SetFly
@@ -576,7 +576,7 @@ namespace fenvoTo.engine.input
             }
             m_SoundInit = true;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Game1.MAX_DATA_QUEUE; i++)
             {
                 m_BulletHits[i].dirVec = new Vector3[4];
                 m_BulletHits[i].bulletHit = new Vector3[4];

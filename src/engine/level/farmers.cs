@@ -9,7 +9,7 @@ namespace fenvoTo.engine.level
     public class farmers        
     {
         public FarmerGroup[] m_FarmerGroups = new FarmerGroup[farmers.NUM_FARMER_GROUPS];
-        private Matrix[] m_UpdateQueue = new Matrix[3];
+        private Matrix[] m_UpdateQueue = new Matrix[Game1.MAX_DATA_QUEUE];
 
         private BadGuyUpdateStruct[] m_bgUpdateList = new BadGuyUpdateStruct[MAX_FARMERS_IN_GROUP];
 
