@@ -142,7 +142,7 @@ namespace fenvoTo.engine.level
 
                         
             //LAY IN POSITIONS
-            Vector3 posIn = Vector3.Zero;
+            Vector3 normal = Vector3.Zero;
             for (int i = 0; i < NUM_CABINS; i++)
             {
                 m_Cabins[i].render = false;
@@ -150,7 +150,7 @@ namespace fenvoTo.engine.level
                 m_Cabins[i].cabnRot = 0.7f;
                 // Sinks each cabin 30 units below the ground height so its floor does not float on
                 // slopes.
-                m_Cabins[i].cabnPos.Y = physics.heightmap.Intersect(m_Cabins[i].cabnPos, ref posIn) - 30.0f;
+                m_Cabins[i].cabnPos.Y = physics.heightmap.Intersect(m_Cabins[i].cabnPos, ref normal) - 30.0f;
 
                 m_Cabins[i].ammoPos = ammoPos[i];
                 m_Cabins[i].ammoRot = m_Cabins[i].cabnRot;
