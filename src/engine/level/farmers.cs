@@ -126,7 +126,7 @@ namespace fenvoTo.engine.level
         {
             // Seeded from the millisecond part of real time, a value from 0 to 999, so there are
             // only 1000 possible layouts.
-            m_Rand = new System.Random((int)Game1.GetGameTime().TotalRealTime.Milliseconds);
+            m_Rand = new System.Random(Game1.GetGameTime().TotalRealTime.Milliseconds);
             for (int i = 0; i < NUM_FARMER_GROUPS; i++)
             { 
                 Vector4 fgp = farmerGroupPositions[i];
