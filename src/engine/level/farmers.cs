@@ -317,21 +317,21 @@ namespace fenvoTo.engine.level
         public void ResetPilotFight()
         {
             //groups
-            Vector3 pos = Vector3.Zero;
+            Vector3 normal = Vector3.Zero;
             for (int i = 0; i < 2; i++)
             {
                 for (int j = 0; j < m_FarmerGroups[i].numBadGuy; j++)
                 {
-                    Vector3 rM = Vector3.Zero;
+                    Vector3 offset = Vector3.Zero;
                     //random pos
-                    rM.X = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
-                    rM.Z = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
+                    offset.X = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
+                    offset.Z = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
                     //scale it by radius
-                    rM *= 500.0f;
+                    offset *= 500.0f;
                     //get y
-                    rM.Y = heightmap.Intersect(rM, ref pos);
+                    offset.Y = heightmap.Intersect(offset, ref normal);
 
-                    m_FarmerGroups[i].BadGuy[j].BadGuyPos = m_FarmerGroups[i].groupPos + rM;
+                    m_FarmerGroups[i].BadGuy[j].BadGuyPos = m_FarmerGroups[i].groupPos + offset;
                     m_FarmerGroups[i].BadGuy[j].BadGuyDes = m_FarmerGroups[i].BadGuy[j].BadGuyPos + Vector3.UnitX;
                     m_FarmerGroups[i].BadGuy[j].Reset();
                 }
@@ -378,21 +378,21 @@ namespace fenvoTo.engine.level
         public void Reset()
         {
             //groups
-            Vector3 pos = Vector3.Zero;
+            Vector3 normal = Vector3.Zero;
             for (int i = 0; i < NUM_FARMER_GROUPS; i++)
             {
                 for (int j = 0; j < m_FarmerGroups[i].numBadGuy; j++)
                 {
-                    Vector3 rM = Vector3.Zero;
+                    Vector3 offset = Vector3.Zero;
                     //random pos
-                    rM.X = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
-                    rM.Z = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
+                    offset.X = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
+                    offset.Z = ((float)m_Rand.NextDouble() * 2.0f - 1.0f);
                     //scale it by radius
-                    rM *= 500.0f;
+                    offset *= 500.0f;
                     //get y
-                    rM.Y = heightmap.Intersect(rM, ref pos);
+                    offset.Y = heightmap.Intersect(offset, ref normal);
 
-                    m_FarmerGroups[i].BadGuy[j].BadGuyPos = m_FarmerGroups[i].groupPos + rM;
+                    m_FarmerGroups[i].BadGuy[j].BadGuyPos = m_FarmerGroups[i].groupPos + offset;
                     m_FarmerGroups[i].BadGuy[j].BadGuyDes = m_FarmerGroups[i].BadGuy[j].BadGuyPos + Vector3.UnitX;
                     m_FarmerGroups[i].BadGuy[j].Reset();
                 }
@@ -940,11 +940,11 @@ namespace fenvoTo.engine.level
                                         {
                                            //approach U
                                             float dis = m_FarmerGroups[i].combatDis * ((float)m_Rand.NextDouble() * 0.75f + 0.1f);
-                                            Vector3 a = Vector3.Zero;
-                                            a.X = m_tmpVec.X * dis;
-                                            a.Z = m_tmpVec.Z * dis;
-                                            a = m_FarmerGroups[i].groupPos + a;
-                                            bg.BadGuyDes = a;
+                                            Vector3 dest = Vector3.Zero;
+                                            dest.X = m_tmpVec.X * dis;
+                                            dest.Z = m_tmpVec.Z * dis;
+                                            dest = m_FarmerGroups[i].groupPos + dest;
+                                            bg.BadGuyDes = dest;
                                         }
                                         else if (bg.DestinationTimer < 0.0f && curAngleSim > 0.5f )
                                         {
