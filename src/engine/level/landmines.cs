@@ -123,7 +123,7 @@ namespace fenvoTo.engine.level {
                 }
             }
 
-            Vector3 tmpPos = Vector3.Zero;
+            Vector3 tmpNormal = Vector3.Zero;
 
             for (int n = 0; n < NUM_LANDMINES; ++n) {
                 m_LandMines[n].render = false;
@@ -133,7 +133,7 @@ namespace fenvoTo.engine.level {
                 m_LandMines[n].pos = minePositions[n];
                 // Raises the mine 24 units above the terrain height under it, so it is not buried
                 // in the ground.
-                m_LandMines[n].pos.Y = heightmap.Intersect(m_LandMines[n].pos, ref tmpPos) + 24.0f;
+                m_LandMines[n].pos.Y = heightmap.Intersect(m_LandMines[n].pos, ref tmpNormal) + 24.0f;
             }
 
             if (!m_SoundInit) {
@@ -172,9 +172,9 @@ namespace fenvoTo.engine.level {
 
             for (int n = 0; n < NUM_LANDMINES; ++n) {
                 m_LandMines[n].render = false;
-                Vector3 v = playerPos - m_LandMines[n].pos;
+                Vector3 toPlayer = playerPos - m_LandMines[n].pos;
 
-                float distSqr = v.LengthSquared();
+                float distSqr = toPlayer.LengthSquared();
                 // 12250000 is 3500 squared. Mines beyond 3500 units are neither drawn nor
                 // hit-tested, and their timers pause.
                 if (distSqr < 12250000.0f) {
@@ -263,27 +263,27 @@ namespace fenvoTo.engine.level {
                 m_LandMineCue = m_SoundBank.GetCue("landmine");
                 // The listener sits at the origin, so the emitter is given the position relative
                 // to the player for the 3D sound.
-                Vector3 v = m_LandMines[closestIndex].pos - myPos;
+                Vector3 toMine = m_LandMines[closestIndex].pos - myPos;
                 m_AL.Forward = myLook;
                 m_AL.Position = Vector3.Zero;
                 m_AL.Up = Vector3.UnitY;
-                m_AE.Position = v;
+                m_AE.Position = toMine;
 
                 // Volume drops linearly to zero at 20000 units. At 10000 units it is 0.5, and it
                 // is clamped at 0 beyond that.
-                float volume = 1.0f - v.Length() * 0.000050f;
+                float volume = 1.0f - toMine.Length() * 0.000050f;
                 // This sets the volume of the whole Grenade category, not just this cue.
                 m_GrenadeCategory.SetVolume((volume < 0.0f) ? 0.0f : volume);
                 m_LandMineCue.Apply3D(m_AL, m_AE);
                 m_LandMineCue.Play();
 
-                float distSqr = v.LengthSquared();
+                float distSqr = toMine.LengthSquared();
                 // Damage only reaches the player within 900 units, since 810000 is 900 squared. It
                 // falls off with squared distance: 200 at the mine, 150 at 450 units, and 0 at 900
                 // units.
                 if (distSqr < 810000.0f) {
-                    float dist = (1.0f - distSqr / 810000.0f) * 200.0f;
-                    fps.AddGrenadeHit(m_LandMines[closestIndex].pos, dist, Game1.m_DataQueueUpdate);
+                    float damage = (1.0f - distSqr / 810000.0f) * 200.0f;
+                    fps.AddGrenadeHit(m_LandMines[closestIndex].pos, damage, Game1.m_DataQueueUpdate);
                 }
             }
         }
