@@ -1098,13 +1098,13 @@ namespace fenvoTo.engine.input
 
                 bool raisePlayer = false;
                 float raisedHeight = 1000.0f;
-                Vector3 upCabin = Vector3.UnitY * -1;
+                Vector3 downCabin = Vector3.UnitY * -1;
                 Vector3 norm2 = Vector3.Zero;
 
                 // This casts a ray straight down from the eye. Any cabin hit closer than 1000
                 // units means the player is standing over a roof, and the roof height replaces the
                 // terrain height.
-                cabins.IntersectRay(ref m_Eye, ref upCabin, ref norm2, ref raisedHeight);
+                cabins.IntersectRay(ref m_Eye, ref downCabin, ref norm2, ref raisedHeight);
                 if (raisedHeight < 1000.0f)
                 {
                     // we are above a roof, so no collissioning
@@ -1146,7 +1146,7 @@ namespace fenvoTo.engine.input
                     if (raisePlayer)
                     {
                         // move player above the cabinet
-                        height = (m_Eye + (upCabin * raisedHeight)).Y + 180;
+                        height = (m_Eye + (downCabin * raisedHeight)).Y + 180;
                     }
 
                     if (remove)
