@@ -394,9 +394,9 @@ namespace fenvoTo.engine.level
                         {
                             // The tutorial flag moves only from 0 to 1, so later stages set
                             // elsewhere are kept.
-                            if (Game1.m_GetRPGTutorial == 0)
+                            if (Game1.m_GetRPGTutorial == Game1.TUTORIAL_READY)
                             {
-                                Game1.m_GetRPGTutorial = 1;
+                                Game1.m_GetRPGTutorial = Game1.TUTORIAL_DRAW;
                             }
 
                             Game1.m_ButtonMessage[rqIndex] = "Press Y To Get RPG";
