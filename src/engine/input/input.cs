@@ -137,9 +137,9 @@ namespace fenvoTo.engine.input
         {
             
             m_InputMutex.WaitOne();
-            Boolean tf = run;
+            Boolean returnVal = run;
             m_InputMutex.ReleaseMutex();
-            return tf;
+            return returnVal;
         }
         public static bool GetSighted()
         {
@@ -212,7 +212,7 @@ namespace fenvoTo.engine.input
         KeyboardState oldState;
 
         public static float eTime = 0;
-        public static float divisor = (float)(254);
+        public static float divisor = 254;
         /// <summary>
         /// gameTime is the elapsed time that drives every cooldown. The timers count down at
         /// different rates: inputTimer at 0.005, crouchTimer at 0.01, the rest at 0.001. So a
@@ -426,15 +426,15 @@ namespace fenvoTo.engine.input
                         }
                     }
 
-                    float tempLook;
-                    float tempLook2;
-                    tempLook = wantsLook.X;
-                    tempLook2 = wantsLook.Y;
+                    float rawLookX;
+                    float rawLookY;
+                    rawLookX = wantsLook.X;
+                    rawLookY = wantsLook.Y;
                     // The magnitude and the sign are handled separately. The curve below is
                     // applied to |stick|, and the original sign is restored afterwards. stickInput
                     // keeps the raw magnitudes.
-                    wantsLook.X = (float)Math.Abs(wantsLook.X);
-                    wantsLook.Y = (float)Math.Abs(wantsLook.Y);
+                    wantsLook.X = Math.Abs(wantsLook.X);
+                    wantsLook.Y = Math.Abs(wantsLook.Y);
                     stickInput = wantsLook;
 
                     // cosh(k*s) - 1 gives a response near zero close to centre and a steep rise at
@@ -442,11 +442,11 @@ namespace fenvoTo.engine.input
                     // gives about 13.6 and half a stick gives about 1.98.
                     wantsLook.X = (float)(Math.Cosh(wantsLook.X * 0.5f * (9.0f * m_StickSensitivity)) - 1);
                     wantsLook.Y = (float)(Math.Cosh(wantsLook.Y * 0.5f * (8.0f * m_StickSensitivity)) - 1);
-                    if (tempLook < 0)
+                    if (rawLookX < 0)
                     {
                         wantsLook.X = wantsLook.X * -1;
                     }
-                    if (tempLook2 < 0)
+                    if (rawLookY < 0)
                     {
                         wantsLook.Y = wantsLook.Y * -1;
                     }
