@@ -448,14 +448,14 @@ namespace fenvoTo
 
                     // 16/9 aspect factor. It stretches the quad's second axis so the reticle stays
                     // square on a widescreen target.
-                    float scaleX = 1.7777778f;
-                    float scaleY = m_ReticleScale;
-                    float scaleZ = m_ReticleScale * scaleX;
+                    float aspect = 1.7777778f;
+                    float scaleX = m_ReticleScale;
+                    float scaleY = m_ReticleScale * aspect;
 
                     GetDevice().RenderState.AlphaBlendEnable = false;
                     GetDevice().RenderState.AlphaTestEnable = true;
                     effect.CurrentTechnique = effectParams.m_T_DrawReticle;
-                    scale = Matrix.CreateScale(scaleY, scaleZ, 1.0f);
+                    scale = Matrix.CreateScale(scaleX, scaleY, 1.0f);
                     effectParams.m_matWorld.SetValue(scale);
                     graphics.GraphicsDevice.VertexDeclaration = postVertexDeclaration;
                     graphics.GraphicsDevice.Vertices[0].SetSource(postVertBuff, 0, VERT_POS_NORM_COLOR_TEX1.SizeInBytes);
@@ -494,9 +494,9 @@ namespace fenvoTo
 
             if (!m_InMenu)
             {
-                float indicatorScaleX = 1.7777778f;
-                float indicatorScaleY = 0.8f;
-                float indicatorScaleZ = 0.8f * indicatorScaleX;
+                float indicatorAspect = 1.7777778f;
+                float indicatorScaleX = 0.8f;
+                float indicatorScaleY = 0.8f * indicatorAspect;
 
 
                 // Indicators use alpha blending with per-indicator fade, while the reticle above
@@ -504,7 +504,7 @@ namespace fenvoTo
                 GetDevice().RenderState.AlphaBlendEnable = true;
                 GetDevice().RenderState.AlphaTestEnable = false;
                 effect.CurrentTechnique = effectParams.m_T_DrawReticle;
-                Matrix indScale = Matrix.CreateScale(indicatorScaleY, indicatorScaleZ, 1.0f);
+                Matrix indScale = Matrix.CreateScale(indicatorScaleX, indicatorScaleY, 1.0f);
 
                 effectParams.m_ColorMap0.SetValue(m_HitIndicatorTex);
                 graphics.GraphicsDevice.VertexDeclaration = postVertexDeclaration;
@@ -539,12 +539,12 @@ namespace fenvoTo
 
             if (!m_InMenu)
             {
-                float grenadeScaleX = 1.7777778f;
-                float grenadeScaleY = 0.8f;
-                float grenadeScaleZ = 0.8f * grenadeScaleX;
+                float grenadeAspect = 1.7777778f;
+                float grenadeScaleX = 0.8f;
+                float grenadeScaleY = 0.8f * grenadeAspect;
 
                 
-                Matrix indScale = Matrix.CreateScale(grenadeScaleY, grenadeScaleZ, 1.0f);
+                Matrix indScale = Matrix.CreateScale(grenadeScaleX, grenadeScaleY, 1.0f);
                 effectParams.m_ColorMap0.SetValue(m_GrenadeHitTex);
                 
 
@@ -575,7 +575,7 @@ namespace fenvoTo
 
                 // Small quad for the ammo counter, placed near the lower right of the screen in
                 // clip space.
-                indScale = Matrix.CreateScale(grenadeScaleY * 0.2f, grenadeScaleZ * 0.058f, 1.0f);
+                indScale = Matrix.CreateScale(grenadeScaleX * 0.2f, grenadeScaleY * 0.058f, 1.0f);
                 indScale.Translation = new Vector3(0.475f, -0.74f, 0.0f);
                 effectParams.m_matWorld.SetValue(indScale);
 
