@@ -511,8 +511,6 @@ namespace fenvoTo.engine.level
             float updateAnimTime = Game1.m_GameTime * 0.025f;
             badguy.m_TimeSinceLastDeath += updateAnimTime;
 
-            // A ref local like this needs C# 7, which is newer than the language version .NET 3.5
-            // projects usually build with.
             ref Matrix world = ref m_UpdateQueue[rqIndex];
             world = Matrix.Identity;
 
